@@ -1,0 +1,71 @@
+using System.Collections;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using UniRx;
+
+/// <summary>
+/// Shows a text notice for 3 seconds each time a showToast message arrives.
+/// </summary>
+public class Toast : MonoBehaviour
+{
+    public Image toastImage;
+    public Text toastText;
+
+    public CompositeDisposable disposables;
+
+    // Use this for initialization
+    void Start()
+    {
+        toastImage.enabled = false;
+        toastText.enabled = false;
+    }
+
+    void OnEnable()
+    {
+        disposables = new CompositeDisposable();
+
+        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == MessageBase.showToast).Subscribe(msg => {
+            OnMessage(msg);
+        }).AddTo(disposables);
+    }
+
+    void OnDisable()
+    {
+        this.disposables.Dispose();
+    }
+
+    public void OnMessage(MessageBase msg)
+    {
+        switch (msg.id)
+        {
+            case MessageBase.showToast:
+                // A payload that is not a string becomes null here.
+                var text = msg.data as string;
+
+                ShowText(text);
+                break;
+        }
+    }
+
+    // Toast
+    void ShowText(string text)
+    {
+        toastImage.enabled = true;
+        toastText.enabled = true;
+
+        toastText.text = text;
+
+        // Each notice starts its own timer. If a second toast arrives within 3 seconds, the first
+        // timer can hide it early.
+        StartCoroutine(HideTextCoroutine());
+    }
+
+    IEnumerator HideTextCoroutine()
+    {
+        yield return new WaitForSeconds(3.0f);
+        toastImage.enabled = false;
+        toastText.enabled = false;
+    }
+}
