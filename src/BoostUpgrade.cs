@@ -171,7 +171,7 @@ public class BoostUpgrade : MonoBehaviour
             {
                 isActive = true;
                 // The shop is refreshed before the panel slides in, so it opens with current data.
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.REFRESH_SHOP));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_PIE_CONTROLL_HIDE));
                 Show();
             }
                 
@@ -180,57 +180,57 @@ public class BoostUpgrade : MonoBehaviour
         {
             // The boost key string must match the id that XmlManager.GetBoost looks up in
             // RefreshNumbers.
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.BUY_BOOST, "boostHealth"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BOOST_UPGRADE, "boostHealth"));
         }
         else if (buttonId == btnBoostHealthAuto.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.BUY_BOOST, "boostHealthAuto"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BOOST_UPGRADE, "boostHealthAuto"));
         }
         else if (buttonId == btnBoostDamage.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.BUY_BOOST, "boostDamage"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BOOST_UPGRADE, "boostDamage"));
         }
         else if (buttonId == btnBoostDamageAuto.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.BUY_BOOST, "boostDamageAuto"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BOOST_UPGRADE, "boostDamageAuto"));
         }
         else if (buttonId == btnBoostClickAuto.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.BUY_BOOST, "boostClickAuto"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BOOST_UPGRADE, "boostClickAuto"));
         }
         else if (buttonId == btnBoostRage.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.BUY_BOOST, "boostRage"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BOOST_UPGRADE, "boostRage"));
         }
         else if (buttonId == btnBoostMeteor.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.BUY_BOOST, "boostMeteor"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BOOST_UPGRADE, "boostMeteor"));
         }
         else if (buttonId == btnBoostWave.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.BUY_BOOST, "boostWave"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BOOST_UPGRADE, "boostWave"));
         }
         else if (buttonId == btnRelics.GetInstanceID())
         {
             // Opening the invite window also refreshes the shop and raises ADD_RELICS with true;
             // every way of closing it sends false.
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.REFRESH_SHOP));
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.ADD_RELICS, true));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_PIE_CONTROLL_HIDE));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
             fbWindow.SetActive(true);
         }
         else if (buttonId == close.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.ADD_RELICS, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             fbWindow.SetActive(false);
         }        
         else if (buttonId == close2.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.ADD_RELICS, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             fbWindow.SetActive(false);
         }
         else if (buttonId == addFriends.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.ADD_RELICS, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             // The false message goes out before the invite dialog starts and the window closes,
             // whatever the invite's result.
             FacebookManager.Instance.InviteFriends();

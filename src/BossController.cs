@@ -73,7 +73,7 @@ public class BossController : MonoBehaviour
         disposables = new CompositeDisposable();
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == MessageId.DAMAGE_PLAYER)
+            .Where(msg => msg.id == GameShareData.EVENT_CLICK_AREA)
             .Subscribe(msg =>
             {
                 OnMessage(msg);
@@ -81,7 +81,7 @@ public class BossController : MonoBehaviour
             .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == MessageId.POST_LOAD)
+            .Where(msg => msg.id == GameShareData.EVENT_POST_LOAD)
             .Subscribe(msg =>
             {
                 OnPostLoad();
@@ -157,7 +157,7 @@ public class BossController : MonoBehaviour
     {
         switch (msg.id)
         {
-            case MessageId.DAMAGE_PLAYER:
+            case GameShareData.EVENT_CLICK_AREA:
                 // Taps before InitBossScene sets isFighting, or after either side dies, are
                 // ignored.
                 if (isFighting)
@@ -305,7 +305,7 @@ public class BossController : MonoBehaviour
         // counted.
         yield return new WaitForSeconds(2f);
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageId.ALLOW_PLAYER_INTERACTIONS, "boss bars"));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "boss bars"));
 
         bossCanvas.SetActive(true);
 

@@ -48,7 +48,7 @@ public class BossView : MonoBehaviour
         // Flags a window as open and publishes LEVEL_UP_DELAY before showing the victory panel.
         GameRoot.Instance.windowIsActive = true;
         crownWindow.SetActive(true);
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageId.LEVEL_UP_DELAY, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
         StartCoroutine(RefreshCharacterCoroutine(prefabUI));
 
         crownAnimation.AnimationState.SetAnimation(0, "winponel", false);

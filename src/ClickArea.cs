@@ -14,6 +14,6 @@ public class ClickArea : MonoBehaviour, IPointerDownHandler
         AudioService.Instance.PlayClick();
 
         // Position is in screen pixels, not world space.
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.MINE_ENEMY, data.position));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_CLICK_AREA, data.position));
     }
 }

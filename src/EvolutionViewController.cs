@@ -25,15 +25,15 @@ public class EvolutionViewController : MonoBehaviour {
         // A fresh CompositeDisposable is needed on each enable because OnDisable disposes the old
         // one, and a disposed CompositeDisposable disposes anything added to it later at once.
         disposables = new CompositeDisposable();
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameConstants.MESSAGE_EVOLUTION_VIEW_CONTROLLER_CALL)
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_BOOST_UPGRADE)
             .Subscribe(msg => OnMessage(msg))
             .AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameConstants.MESSAGE_SCENE_POP_UP_DONE)
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_INVITE_FRIEND)
             .Subscribe(msg => OnMessage(msg))
             .AddTo(disposables);
         // Containers and characters are built only after this message, not in Start, so the
         // sprites requested in OnLoad can be fetched by InitCharacters.
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameConstants.MESSAGE_SCENE_EVOLUTION_ON_POST_LOAD)
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_POST_LOAD)
             .Subscribe(msg => OnPostLoad())
             .AddTo(disposables);
     }
@@ -49,7 +49,7 @@ public class EvolutionViewController : MonoBehaviour {
         levelPath = GameRoot.Instance.levelPath;
 
         if (level == 3) {
-            MessageBroker.Default.Publish(MessageBase.Create(this, GameConstants.MESSAGE_TUTORIAL_NEXT_STEP, "scroll evolution tree"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "scroll evolution tree"));
         }
         // On the last level with a branch still to choose, the tree scrolls up to the choice and
         // the tutorial moves to "select branch" once the scroll ends.
@@ -87,7 +87,7 @@ public class EvolutionViewController : MonoBehaviour {
     void OnPostLoad() {
         InitContainers();
         InitCharacters();
-        MessageBroker.Default.Publish(MessageBase.Create(this, GameConstants.MESSAGE_SCREEN_LOADING_OUT, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LOAD_SCREEN, false));
     }
 
     // message
@@ -97,8 +97,8 @@ public class EvolutionViewController : MonoBehaviour {
         // count from XML and only if relics cover its cost, so relics never go negative. For
         // example, with 50 relics, level 2 of 5 and a level 3 cost of 30, relics drop to 20 and
         // the level becomes 3. An unknown id changes nothing, but progress is still saved.
-        if (msg.id == GameConstants.MESSAGE_EVOLUTION_VIEW_CONTROLLER_CALL) {
-            MessageBroker.Default.Publish(MessageBase.Create(this, GameConstants.MESSAGE_TUTORIAL_NEXT_STEP, "invite friends"));
+        if (msg.id == GameShareData.EVENT_BOOST_UPGRADE) {
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "invite friends"));
             var id = (string)msg.data;
             Debug.Log(id);
             if (id == "boostHealth") {
@@ -206,7 +206,7 @@ public class EvolutionViewController : MonoBehaviour {
                     }
                 }
             }
-        } else if (msg.id == GameConstants.MESSAGE_SCENE_POP_UP_DONE) {
+        } else if (msg.id == GameShareData.EVENT_INVITE_FRIEND) {
             // msg.data must be a boxed int here or the cast throws; the count is added to relics
             // before it is logged.
             var count = (int)msg.data;
@@ -300,7 +300,7 @@ public class EvolutionViewController : MonoBehaviour {
                     var behaviour = container.GetComponent<ScrollContainerBehaviour>();
                     var sprite = ResourceManager.Instance.GetSprite(character.preview);
                     behaviour.UnlockSpecial(sprite);
-                    MessageBroker.Default.Publish(MessageBase.Create(this, GameConstants.MESSAGE_SPECIAL_SPECIE_UNLOCK, null));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVT_CONTAINER_COMAND_UNLOCKED, null));
                     // save
                     GameRoot.Instance.Select();
                     // With rebirth available the level is raised and the game goes to the map;
@@ -329,7 +329,7 @@ public class EvolutionViewController : MonoBehaviour {
     void AutoScrollToTheTop() {
         // 4 is the tween duration in seconds; -810 is the y offset it scrolls to.
         scrollViewContent.GetComponent<RectTransform>().DOAnchorPos(new Vector2(0, -810), 4).OnComplete(delegate {
-            MessageBroker.Default.Publish(MessageBase.Create(this, GameConstants.MESSAGE_TUTORIAL_NEXT_STEP, "select branch"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "select branch"));
         });
     }
 

@@ -94,7 +94,7 @@ public class GameController : MonoBehaviour
         if (this.level == this.levelCount) {
             Observable.Timer (TimeSpan.FromSeconds (2)).Subscribe (_ => 
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.doorBreaking));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DOOR_BREAKING));
             });
 
             Resources.LoadAsync<GameObject>("Prefabs/sparking_" + this.character.id).AsAsyncOperationObservable().Subscribe (x => {
@@ -110,11 +110,11 @@ public class GameController : MonoBehaviour
         }
 
         if (this.level == 1) {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.tutorial, "tap anywhere"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "tap anywhere"));
         }
 
         if (this.level == 2) {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.tutorial, "creature combo"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "creature combo"));
         }
 
         // Drones only run from level 4 on; CheckLevel starts the same timer when play reaches
@@ -145,7 +145,7 @@ public class GameController : MonoBehaviour
             })
             .AddTo (this.disposables);
 
-       MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.wrongTapActive, false));
+       MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LOAD_SCREEN, false));
     }
 
 	/// <summary>
@@ -186,49 +186,49 @@ public class GameController : MonoBehaviour
         // Messageを検知してコールバックを呼ぶように購読予約する
         // Messageを検知する条件は、id
         MessageBroker.Default.Receive<MessageBase>()
-            .Where (msg => msg.id == MsgIds.dnaCollected)
+            .Where (msg => msg.id == GameShareData.EVENT_CLICK_AREA)
             .Subscribe (msg => {
                 this.OnMessage (msg);
             })
             .AddTo (this.disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where (msg => msg.id == MsgIds.boost)
+            .Where (msg => msg.id == GameShareData.EVENT_CLICK_EVOLUTION)
             .Subscribe (msg => {
                 OnMessage (msg);
             })
             .AddTo (this.disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where (msg => msg.id == MsgIds.watchVideoAd)
+            .Where (msg => msg.id == GameShareData.EVENT_RATE_US_RATED)
             .Subscribe (msg => {
                 OnMessage (msg);
             })
             .AddTo (this.disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where (msg => msg.id == MsgIds.adWatched)
+            .Where (msg => msg.id == GameShareData.EVENT_ADS_READY)
             .Subscribe (msg => {
                 OnMessage (msg);
             })
             .AddTo (this.disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where (msg => msg.id == MsgIds.onApplicationPaused)
+            .Where (msg => msg.id == GameShareData.EVENT_APPLICATION_PAUSED)
             .Subscribe (msg => {
                 OnMessage (msg);
             })
             .AddTo (this.disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where (msg => msg.id == MsgIds.adWatching)
+            .Where (msg => msg.id == GameShareData.EVENT_ADS_START)
             .Subscribe (msg => {
                 OnMessage (msg);
             })
             .AddTo (this.disposables);
 
             MessageBroker.Default.Receive<MessageBase>()
-            .Where (msg => msg.id == MsgIds.crashBonus)
+            .Where (msg => msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED)
             .Subscribe (msg => {
                 OnMessage (msg);
             })
@@ -291,7 +291,7 @@ public class GameController : MonoBehaviour
 
                     if(this.level == 1)
                     {
-                        MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.tutorial, "evolve"));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "evolve"));
                     }
 
                     this.gameView.RenderEvolution();
@@ -314,7 +314,7 @@ public class GameController : MonoBehaviour
     /// </summary>
     private void CheckLevel()
     {
-        MessageBroker.Default.Publish (MessageBase.Create (this, MsgIds.onLevelFinished));
+        MessageBroker.Default.Publish (MessageBase.Create (this, GameShareData.EVENT_LEVEL_FINISHED));
 
         BGGameAnalytics.Instance.LogLevelEnd(this.level);
 
@@ -333,12 +333,12 @@ public class GameController : MonoBehaviour
 
         if(this.level == 2)
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.tutorial, "creature combo"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "creature combo"));
         }
 
         if(this.level == 3)
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.tutorial, "creature navigation"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "creature navigation"));
         }
 
         // The first drone launches at once here; later ones follow every dronePeriod seconds.
@@ -355,7 +355,7 @@ public class GameController : MonoBehaviour
                     })
                 .AddTo(this.disposables);
 
-            MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.tutorial, "creature drone"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "creature drone"));
         }
 
         BGGameAnalytics.Instance.LogLevelStart(this.level);
@@ -761,7 +761,7 @@ public class GameController : MonoBehaviour
     {
         // A tap always counts, even when no screen position comes with it; only the particle needs
         // the position.
-        if(msg.id == MsgIds.dnaCollected) {
+        if(msg.id == GameShareData.EVENT_CLICK_AREA) {
 
             if(msg.data != null) {
                 if(this.evolution == false) {
@@ -771,7 +771,7 @@ public class GameController : MonoBehaviour
             }
             ComputeClick();
         }
-        else if(msg.id == MsgIds.boost) {
+        else if(msg.id == GameShareData.EVENT_CLICK_EVOLUTION) {
             // A boost during evolution finishes the level instead of counting as a tap.
             if(this.evolution) {
                 CheckLevel ();        
@@ -780,22 +780,22 @@ public class GameController : MonoBehaviour
                 ComputeClick(); 
             }
         }
-        else if(msg.id == MsgIds.watchVideoAd) {
+        else if(msg.id == GameShareData.EVENT_RATE_US_RATED) {
             this.adDuration = adDurationConst;
             this.gameView.ShowAdBoost(this.character.adBoost);
             this.gameView.RenderAdBoost(adDurationConst);
         }
-        else if(msg.id == MsgIds.onApplicationPaused) {
+        else if(msg.id == GameShareData.EVENT_APPLICATION_PAUSED) {
             // Reloads the character data for the current level after the app returns from pause.
             this.character = XmlManager.Instance.GetCharacterByLevelPath(level, this.levelPath);
         }
-        else if(msg.id == MsgIds.adWatching) {
+        else if(msg.id == GameShareData.EVENT_ADS_START) {
             this.adDuration = adDurationConst;
             this.gameView.ShowAdBoost(this.character.adBoost);
             this.gameView.RenderAdBoost(adDurationConst);
 
         }
-        else if(msg.id == MsgIds.crashBonus) {
+        else if(msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED) {
             // Takes 2 to 5 percent of the level's full score at once, before the particles begin
             // their own drain.
             this.score -= this.character.score * UnityEngine.Random.Range(0.02f, 0.05f);
@@ -815,23 +815,23 @@ public class GameController : MonoBehaviour
         if(currentNumberForDrone < this.droneSequence.Length) {
             Debug.Log (currentNumberForDrone.ToString() + "  " + this.droneSequence[currentNumberForDrone]);
             if(this.droneSequence[currentNumberForDrone] == 0) {
-                MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.showBonusDirectly));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE));
                 currentNumberForDrone ++;
             }
             else {
                 if(BGMediationService.Instance.IsAvailable()) {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.showBonusMsg, "Watch the ad to get a boost!"));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a boost!"));
                     currentNumberForDrone ++;
                 }
                 else {
                     Debug.Log ("Not ready");
-                    MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.showBonusDirectly));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE));
                 }
             }
         }
         else {
             currentNumberForDrone = 3;
-            MessageBroker.Default.Publish(MessageBase.Create(this, MsgIds.showBonusDirectly));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE));
         }
     }
 }

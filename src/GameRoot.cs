@@ -147,7 +147,7 @@ public class GameRoot : MonoBehaviour {
                if (!windowIsActive)
                   SwitchScreenBack();
                else {
-                  MessageBroker.Default.Publish(MessageBase.Create(this, Messages.CLOSE_WINDOW, null));
+                  MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_CLOSE_WINDOWS, null));
                }
             }
                
@@ -167,7 +167,7 @@ public class GameRoot : MonoBehaviour {
          scenePrevious = sceneCurrent;
          sceneCurrent = sceneName;
          
-         MessageBroker.Default.Publish(MessageBase.Create(this, Messages.SWITCH_WINDOW, sceneCurrent));
+         MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_SWITCH_SCENE, sceneCurrent));
          
          BGGameAnalytics.Instance.LogSwitchScene(sceneCurrent);
          // scenePrevious now names the scene being left, so the time gathered there is logged
@@ -177,7 +177,7 @@ public class GameRoot : MonoBehaviour {
          
          // Listeners are told about the switch and the loading screen is shown before assets are
          // unloaded and the new scene loads synchronously.
-         MessageBroker.Default.Publish(MessageBase.Create(this, Messages.SHOW_LOADING_SCREEN, true));
+         MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LOAD_SCREEN, true));
          ResourceManager.Instance.UnloadAssets();
          
          SceneManager.LoadScene(sceneCurrent);
@@ -189,7 +189,7 @@ public class GameRoot : MonoBehaviour {
    /// scene time is logged.
    /// </summary>
    public void ReloadScene() {
-      MessageBroker.Default.Publish(MessageBase.Create(this, Messages.DESTROY_CONTEXT_WINDOWS, null));
+      MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_CLOSE_PANEL, null));
       ResourceManager.Instance.UnloadAssets();
       SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
    }
@@ -204,17 +204,17 @@ public class GameRoot : MonoBehaviour {
          // scenePrevious is not updated here, so after one step back both fields match and the
          // next back press leads to the exit prompt.
          sceneCurrent = scenePrevious;
-         MessageBroker.Default.Publish(MessageBase.Create(this, Messages.SWITCH_WINDOW, sceneCurrent));
+         MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_SWITCH_SCENE, sceneCurrent));
          BGGameAnalytics.Instance.LogSwitchScene(sceneCurrent);
 
-         MessageBroker.Default.Publish(MessageBase.Create(this, Messages.SHOW_LOADING_SCREEN, true));
+         MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LOAD_SCREEN, true));
          ResourceManager.Instance.UnloadAssets();
          SceneManager.LoadScene(sceneCurrent);
       } else {
          // The first press shows a prompt and opens a 2 second window. A second press within that
          // window quits the application.
          if (exitDuration <= 0) {
-            MessageBroker.Default.Publish(MessageBase.Create(this, Messages.SHOW_NOTIFICATION, "Press once again to exit"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOAST, "Press once again to exit"));
             exitDuration = 2;
          } else {
             Application.Quit();

@@ -10,7 +10,7 @@ public class GameShareData
     public const int SECONDS_MAX_PASSIVE    = 64800; /* 18 hours */
 
     /// <summary>
-    /// Event codes run 1003 to 1039 with no gaps; a new event should take an unused number so two
+    /// Event codes run 1003 to 1045 with no gaps; a new event should take an unused number so two
     /// events never share one code.
     /// </summary>
     public const int EVENT_CLICK_AREA = 1003;
@@ -50,6 +50,12 @@ public class GameShareData
     public const int EVENT_LOAD_SCREEN = 1037;
     public const int EVENT_POST_LOAD = 1038;
     public const int EVENT_CLOSE_PANEL = 1039;
+    public const int EVENT_APPLICATION_PAUSED = 1040;
+    public const int EVENT_DOOR_BREAKING = 1041;
+    public const int EVENT_LEVEL_FINISHED = 1042;
+    public const int EVENT_RESET_SCORE = 1043;
+    public const int EVENT_MAP_PREVIEW = 1044;
+    public const int EVENT_TOP_BAR = 1045;
     
     /// <summary>
     /// Container commands sit in their own 2000 range, apart from the 1000-range events.

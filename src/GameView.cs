@@ -118,8 +118,8 @@ public class GameView : MonoBehaviour
                 }
                 scoreTween.Kill();
                 rectScore.sizeDelta = new Vector2(344, 344);
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)EMessage.TRANSMUTE_CHARACTER));
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)EMessage.RESET_SCORE));
+                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_CLICK_EVOLUTION));
+                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_RESET_SCORE));
 
                 // Disabled until the next RenderEvolution, so a double tap cannot publish
                 // TRANSMUTE_CHARACTER twice.
@@ -129,14 +129,14 @@ public class GameView : MonoBehaviour
             else
             {
                 AudioService.Instance.PlayClick();
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)EMessage.CREATE_SUPER_CHARACTER));
+                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_CLICK_EVOLUTION));
                 clickTime = 2f;
             }
         }
         else if (buttonId == btnReborn.GetInstanceID())
         {
             AudioService.Instance.PlayButton();
-            MessageBroker.Default.Publish(MessageBase.Create(this, (int)EMessage.REBORN_DNA));
+            MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_CLICK_REBORN));
         }
         else if (buttonId == btnShare.GetInstanceID())
         {

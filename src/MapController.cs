@@ -115,7 +115,7 @@ public class MapController : MonoBehaviour
             mapView.WelcomePanelShow(character, populationIncrease);
         }
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, Events.ADS_MAP_SHOW, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LOAD_SCREEN, false));
     }
 
     /// <summary>
@@ -127,27 +127,27 @@ public class MapController : MonoBehaviour
         disposables = new CompositeDisposable();
 
         MessageBroker.Default.Receive<MessageBase>()
-                    .Where(msg => msg.id == Events.MAP_ITEM_SELECTED)
+                    .Where(msg => msg.id == GameShareData.EVENT_MAP_CLICK)
                     .Subscribe(msg => OnMessage(msg))
                     .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-                    .Where(msg => msg.id == Events.MAP_BUTTON_ATTACK_CLICK)
+                    .Where(msg => msg.id == GameShareData.EVENT_MAP_ATTACK)
                     .Subscribe(msg => OnMessage(msg))
                     .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-                    .Where(msg => msg.id == Events.ADS_MAP_CLOSE)
+                    .Where(msg => msg.id == GameShareData.EVENT_CLOSE_WINDOWS)
                     .Subscribe(msg => OnMessage(msg))
                     .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-                    .Where(msg => msg.id == Events.ADS_MAP_BOOST)
+                    .Where(msg => msg.id == GameShareData.EVENT_ADS_START)
                     .Subscribe(msg => OnMessage(msg))
                     .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-                    .Where(msg => msg.id == Events.LOAD_TEXTURE_COMPLITE)
+                    .Where(msg => msg.id == GameShareData.EVENT_POST_LOAD)
                     .Subscribe(msg => OnPostLoad())
                     .AddTo(disposables);
     }
@@ -167,7 +167,7 @@ public class MapController : MonoBehaviour
 
     public void OnMessage(MessageBase msg)
     {
-        if (msg.id == Events.MAP_ITEM_SELECTED)
+        if (msg.id == GameShareData.EVENT_MAP_CLICK)
         {
             var mapId = (string)msg.data;
 
@@ -226,7 +226,7 @@ public class MapController : MonoBehaviour
                 mapView.ShowPanelPreviewSelf(character);
             }
         }
-        else if (msg.id == Events.MAP_BUTTON_ATTACK_CLICK)
+        else if (msg.id == GameShareData.EVENT_MAP_ATTACK)
         {
             if (string.IsNullOrEmpty(currentMapWar))
             {
@@ -272,7 +272,7 @@ public class MapController : MonoBehaviour
                     {
                         mapView.HidePanelPreview();
 
-                        MessageBroker.Default.Publish(MessageBase.Create(this, Events.NOT_ENOUGH_POPULATION, "Not enough population!"));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOAST, "Not enough population!"));
                     }
                 }
             }
@@ -282,15 +282,15 @@ public class MapController : MonoBehaviour
 
                 // Only one war may be active; currentMapWar stays set until the war is finished
                 // elsewhere.
-                MessageBroker.Default.Publish(MessageBase.Create(this, Events.NOT_ENOUGH_POPULATION, "You have already one active war!"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOAST, "You have already one active war!"));
             }
         }
-        else if (msg.id == Events.ADS_MAP_CLOSE)
+        else if (msg.id == GameShareData.EVENT_CLOSE_WINDOWS)
         {
             mapView.HidePanelPreview();
             mapView.windowWatchAd.SetActive(false);
         }
-        else if (msg.id == Events.ADS_MAP_BOOST)
+        else if (msg.id == GameShareData.EVENT_ADS_START)
         {
             BGGameAnalytics.Instance.LogBoostClick("boostAdMap");
             // The panel shows the doubled figure because populationIncrease is added a second time
@@ -489,12 +489,12 @@ public class MapController : MonoBehaviour
 
         if (conqueredCount == 1)
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, Events.BG_LOG_AD_SHOWED, "map population"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "map population"));
         }
 
         if (conqueredCount == 2)
         {
-          MessageBroker.Default.Publish(MessageBase.Create(this, Events.BG_LOG_AD_SHOWED, "map increase"));
+          MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "map increase"));
         }
     }
 

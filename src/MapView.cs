@@ -402,7 +402,7 @@ public class MapView : MonoBehaviour
 /// </summary>
 public class MessageBase
 {
-    public static MessageBase Create(MonoBehaviour sender, int id, object data)
+    public static MessageBase Create(MonoBehaviour sender, int id, object data = null)
     {
         return new MessageBase(sender, id, data);
     }

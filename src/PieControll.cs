@@ -84,7 +84,7 @@ public class PieControll : MonoBehaviour {
     void OnEnable () {
         // A BONUSEND message force-closes the ring; AddTo ends the subscription when this
         // component is destroyed.
-        MessageBroker.Default.Receive<MessageBase> ().Where (msg => msg.id == (int)MessageType.BONUSEND).Subscribe (msg => {
+        MessageBroker.Default.Receive<MessageBase> ().Where (msg => msg.id == (int)GameShareData.EVENT_PIE_CONTROLL_HIDE).Subscribe (msg => {
             isActive = false;
             Hide();
         }).AddTo (this);
@@ -120,7 +120,7 @@ public class PieControll : MonoBehaviour {
                 if (count >= 2) {
                     GameRoot.Instance.SwitchScene("Leveling");
                 } else {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.ADD_NOTIFICATION, "Not now!"));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_TOAST, "Not now!"));
                 }
             } else {
                 GameRoot.Instance.SwitchScene("Creature");
@@ -140,7 +140,7 @@ public class PieControll : MonoBehaviour {
             if (GameRoot.Instance.level > XmlManager.Instance.GetLevelCount()) {
                 GameRoot.Instance.SwitchScene("Map");
             } else {
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.ADD_NOTIFICATION, "You must evolve first!"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_TOAST, "You must evolve first!"));
             }
             
             isActive = false;
@@ -150,18 +150,18 @@ public class PieControll : MonoBehaviour {
             // Settings toggles its own flag without closing the ring.
             if (!isSettings) {
                 isSettings = true;
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.SETTINGS_ACTIVE, true));
+                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_SETTINGS, true));
             } else {
                 isSettings = false;
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.SETTINGS_ACTIVE, false));
+                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_SETTINGS, false));
             }
         }
     }
 
     private void Show () {
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.BLUR_ACTIVE, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_BLUR, true));
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.MAPPREVIEW_ACTIVE, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_MAP_PREVIEW, true));
 
         // Objects are enabled by PieSetActive before this, so the scale-from-zero tween is visible
         // from its first frame.
@@ -185,9 +185,9 @@ public class PieControll : MonoBehaviour {
     }
 
     private void Hide () {
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.BLUR_ACTIVE, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_BLUR, false));
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.MAPPREVIEW_ACTIVE, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_MAP_PREVIEW, false));
 
         backgroundRect.DOScale(Vector3.zero, animationTime).ChangeStartValue(Vector3.one);
 
@@ -215,7 +215,7 @@ public class PieControll : MonoBehaviour {
         
         // Closing always hides settings but leaves isSettings unchanged, so the next settings tap
         // may publish false again.
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)MessageType.SETTINGS_ACTIVE, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_SETTINGS, false));
     }
 
     private void PieSetActive () {

@@ -84,10 +84,10 @@ public class RateUsView : MonoBehaviour
         // disposed container cannot be reused.
         disposables = new CompositeDisposable();
 
-        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == MessageBase.openRateUS).Subscribe(msg => {
+        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == GameShareData.EVENT_RATE_US).Subscribe(msg => {
             OnMessage(msg);
         }).AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == MessageBase.closeAllWindow).Subscribe(msg => {
+        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == GameShareData.EVENT_CLOSE_WINDOWS).Subscribe(msg => {
             OnMessage(msg);
         }).AddTo(disposables);
     }
@@ -101,7 +101,7 @@ public class RateUsView : MonoBehaviour
     {
         switch (msg.id)
         {
-            case MessageBase.openRateUS:
+            case GameShareData.EVENT_RATE_US:
                 // For this message id the payload must be a bool. Any other type throws here.
                 var openRateUs = (bool)msg.data;
 
@@ -114,7 +114,7 @@ public class RateUsView : MonoBehaviour
                     Hide();
                 }
                 break;
-            case MessageBase.closeAllWindow:
+            case GameShareData.EVENT_CLOSE_WINDOWS:
                 GameRoot.Instance.windowIsActive = false;
                 Hide();
                 break;
@@ -216,12 +216,12 @@ public class RateUsView : MonoBehaviour
             if (GameRoot.Instance.GetCurrentSceneName() == "Creature")
             {
                 // Open Select Creature Window
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageBase.selectCreature));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_RATE_US_RATED));
             }
             else if (GameRoot.Instance.GetCurrentSceneName() == "Leveling")
             {
                 // Open Crystal Window
-                MessageBroker.Default.Publish(MessageBase.Create(this, MessageBase.crystal));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_RATE_US_RATED));
             }
         }
         else if (buttonId == btnDecline.GetInstanceID())
@@ -251,10 +251,10 @@ public class RateUsView : MonoBehaviour
 
             panelRateUs.SetActive(true);
 
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageBase.topBarDisable, true));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOP_BAR, true));
             
             // Enable Blur
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageBase.enableBlur, true));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
         }
     }
 
@@ -265,7 +265,7 @@ public class RateUsView : MonoBehaviour
         // window set it.
         GameRoot.Instance.windowIsActive = false;
         panelRateUs.SetActive(false);
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageBase.topBarDisable, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOP_BAR, false));
     }
 
     // Save Result

@@ -50,11 +50,11 @@ public class SettingsView : MonoBehaviour
         // take new subscriptions.
         disposables = new CompositeDisposable();
 
-        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == MessageBase.openSettings).Subscribe(msg => {
+        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == GameShareData.EVENT_SETTINGS).Subscribe(msg => {
             OnMessage(msg);
         }).AddTo(disposables);
 
-        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == MessageBase.closeAllWindow).Subscribe(msg => {
+        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == GameShareData.EVENT_CLOSE_WINDOWS).Subscribe(msg => {
             OnMessage(msg);
         }).AddTo(disposables);
     }
@@ -68,7 +68,7 @@ public class SettingsView : MonoBehaviour
     {
         switch (msg.id)
         {
-            case MessageBase.openSettings:
+            case GameShareData.EVENT_SETTINGS:
                 // For this message id the payload must be a bool, where true opens the panel and
                 // false closes it.
                 var openSettingsMenu = (bool)msg.data;
@@ -85,7 +85,7 @@ public class SettingsView : MonoBehaviour
                 }
 
                 break;
-            case MessageBase.closeAllWindow:
+            case GameShareData.EVENT_CLOSE_WINDOWS:
                 GameRoot.Instance.windowIsActive = false;
                 panelSettings.SetActive(false);
                 break;

@@ -26,7 +26,7 @@ public class Toast : MonoBehaviour
     {
         disposables = new CompositeDisposable();
 
-        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == MessageBase.showToast).Subscribe(msg => {
+        MessageBroker.Default.Receive<MessageBase> ().Where(msg => msg.id == GameShareData.EVENT_TOAST).Subscribe(msg => {
             OnMessage(msg);
         }).AddTo(disposables);
     }
@@ -40,7 +40,7 @@ public class Toast : MonoBehaviour
     {
         switch (msg.id)
         {
-            case MessageBase.showToast:
+            case GameShareData.EVENT_TOAST:
                 // A payload that is not a string becomes null here.
                 var text = msg.data as string;
 

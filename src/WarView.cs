@@ -68,22 +68,22 @@ public class WarView : MonoBehaviour
         if (buttonId == boostClickAuto.GetInstanceID())
         {
             // Boost 1
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.MSG_GAMEPLAY_BOOST_SET, "boostClickAuto"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "boostClickAuto"));
         }
         else if (buttonId == boostRage.GetInstanceID())
         {
             // Boost 2
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.MSG_GAMEPLAY_BOOST_SET, "boostRage"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "boostRage"));
         }
         else if (buttonId == boostWave.GetInstanceID())
         {
             // Boost 3
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.MSG_GAMEPLAY_BOOST_SET, "boostWave"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "boostWave"));
         }
         else if (buttonId == boostMeteor.GetInstanceID())
         {
             // Boost 4
-            MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.MSG_GAMEPLAY_BOOST_SET, "boostMeteor"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "boostMeteor"));
         }
     }
 

@@ -120,19 +120,19 @@ public class WarriorBehaviour: MonoBehaviour
 
         // MESSAGES
         // register to search opponent message: MSG_SEARCH_OPPONENT
-        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == MessageType.MSG_SEARCH_OPPONENT)
+        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_WAR_FIND)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
         // register to boost set message: MSG_GAMEPLAY_BOOST_SET
-        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == MessageType.MSG_GAMEPLAY_BOOST_SET)
+        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_WAR_BOOST)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
         // register to win fight message: MSG_GAMEPLAY_WIN_FIGHT
-        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == MessageType.MSG_GAMEPLAY_WIN_FIGHT)
+        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_METEOR_STRIKE)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
         // register to opponent dead message: MSG_GAMEPLAY_DEAD_OPPONENT
-        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == MessageType.MSG_GAMEPLAY_DEAD_OPPONENT)
+        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_WAVE)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
         // register to demo dead enemy message: MSG_DEMO_DEAD_ENEMY
-        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == MessageType.MSG_DEMO_DEAD_ENEMY)
+        MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_KILL_EVERYONE)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
     }
 
@@ -145,7 +145,7 @@ public class WarriorBehaviour: MonoBehaviour
 
     public void OnMessage(MessageBase msg)
     {
-        if (msg.id == MessageType.MSG_SEARCH_OPPONENT)
+        if (msg.id == GameShareData.EVENT_WAR_FIND)
         {
             // SEARCH OPPONENT BY MESSAGE
             if(warriorState == WarriorState.STATE_IDLE)
@@ -182,7 +182,7 @@ public class WarriorBehaviour: MonoBehaviour
                 }
             }
         }
-        else if(msg.id == MessageType.MSG_GAMEPLAY_BOOST_SET)
+        else if(msg.id == GameShareData.EVENT_WAR_BOOST)
         {
             // SET BOOST TO LOGIC TEMP
             string data = (string)msg.data;
@@ -196,7 +196,7 @@ public class WarriorBehaviour: MonoBehaviour
             }
 
         }
-        else if(msg.id == MessageType.MSG_GAMEPLAY_WIN_FIGHT)
+        else if(msg.id == GameShareData.EVENT_METEOR_STRIKE)
         {
             // This is broadcast, so every enemy dies and every other fighter returns to idle.
             if(characterId == "enemy")
@@ -207,7 +207,7 @@ public class WarriorBehaviour: MonoBehaviour
             }
 
         }
-        else if(msg.id == MessageType.MSG_GAMEPLAY_DEAD_OPPONENT)
+        else if(msg.id == GameShareData.EVENT_WAVE)
         {
             if(characterId == "enemy")
             {
@@ -216,7 +216,7 @@ public class WarriorBehaviour: MonoBehaviour
                 warriorState = WarriorState.STATE_IDLE;
             }
         }
-        else if(msg.id == MessageType.MSG_DEMO_DEAD_ENEMY)
+        else if(msg.id == GameShareData.EVENT_KILL_EVERYONE)
         {
             // This kills every receiver, whatever its characterId.
             warriorState = WarriorState.STATE_DEAD;
@@ -261,7 +261,7 @@ public class WarriorBehaviour: MonoBehaviour
     void OnIdle()
     {
         // While idle, the fighter asks every tick for an opponent.
-        MessageBroker.Default.Publish(MessageBase.Create(this, MessageType.MSG_SEARCH_OPPONENT, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_FIND, null));
         if (animWarrior.AnimationName != stateIdle)
         {
             // A random start time keeps looping animations out of sync across fighters. The name

@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+/// <summary>
+/// Runs the start program (host) on a save folder, as a person would: typed commands in, printed lines out.
+/// </summary>
+public sealed class HostSession : IDisposable
+{
+    public readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    public string Run(params string[] commands)
+    {
+        var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" \"" + SaveFolder + "\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        using (var process = Process.Start(info))
+        {
+            var error = process.StandardError.ReadToEndAsync();
+            var output = process.StandardOutput.ReadToEndAsync();
+            process.StandardInput.Write(string.Join("\n", commands) + "\n");
+            process.StandardInput.Close();
+            process.WaitForExit();
+            return output.Result + error.Result;
+        }
+    }
+
+    public void Dispose()
+    {
+        if (Directory.Exists(SaveFolder))
+        {
+            Directory.Delete(SaveFolder, true);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void FirstLaunchOpensCreatureAtLevelOneAndResumesAfterQuit()
+    {
+        using (var host = new HostSession())
+        {
+            string first = host.Run("wait 1", "show", "tap btnClickArea 100 100", "tap btnClickArea 100 100", "wait 1", "show", "quit");
+            Assert.Contains("scene: Creature\n", first);
+            Assert.Contains("GameView/txtScore: 20\n", first);
+            Assert.DoesNotContain("Exception", first);
+
+            string second = host.Run("wait 1", "show", "quit");
+            Assert.Contains("scene: Creature\n", second);
+            Assert.DoesNotContain("GameView/txtScore: 20\n", second);
+        }
+    }
+}
