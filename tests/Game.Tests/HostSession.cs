@@ -29,6 +29,13 @@ public sealed class HostSession : IDisposable
         }
     }
 
+    /// <summary>Writes the PlayerPrefs file as a former run would have left it: {"ints":{..},"floats":{..},"strings":{..}}.</summary>
+    public void WritePrefs(string json)
+    {
+        Directory.CreateDirectory(SaveFolder);
+        File.WriteAllText(Path.Combine(SaveFolder, "prefs.json"), json);
+    }
+
     public void Dispose()
     {
         if (Directory.Exists(SaveFolder))
