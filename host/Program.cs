@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Facebook.Unity;
+using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -104,7 +105,7 @@ internal static class Program
         return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
     }
 
-    /// <summary>The scene, then every visible Text and every active Button, in hierarchy order.</summary>
+    /// <summary>The scene, then every visible Text, every active Button (with its icon) and every playing Spine skeleton, in hierarchy order.</summary>
     static void Show()
     {
         Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
@@ -118,9 +119,21 @@ internal static class Program
             Button button = go.GetComponent<Button>();
             if (button != null && button.enabled)
             {
-                Console.WriteLine("[" + Path(go) + "]" + (button.interactable ? "" : " (off)"));
+                Console.WriteLine("[" + Path(go) + "]" + Icon(button) + (button.interactable ? "" : " (off)"));
+            }
+            SkeletonAnimation skeleton = go.GetComponent<SkeletonAnimation>();
+            if (skeleton != null && skeleton.enabled && skeleton.AnimationName != null)
+            {
+                Console.WriteLine(Path(go) + " (" + skeleton.AnimationName + ")");
             }
         }
+    }
+
+    /// <summary>The name of the sprite a button shows, when it has a named one: " soundOff".</summary>
+    static string Icon(Button button)
+    {
+        Sprite sprite = button.image != null ? button.image.sprite : null;
+        return sprite != null && sprite.name != "" ? " " + sprite.name : "";
     }
 
     static void Click(string path)

@@ -95,6 +95,10 @@ internal static class Scenes
         WarView view = Wire.Make<WarView>("WarView");
         war.warView = view;
         Wire.Nest(view, Boosts("boostClickAuto", "boostRage", "boostWave", "boostMeteor"));
+        // The boosts start locked, here and in the ragnarok view; the controllers' cooldown timers
+        // unlock them (at once when no cooldown is left).
+        view.boostClickAuto.interactable = view.boostRage.interactable = false;
+        view.boostWave.interactable = view.boostMeteor.interactable = false;
         Wire.Off(view, "bossFight");
 
         GameObject bossBox = Wire.Obj("BossContainer", null, false);
@@ -117,6 +121,8 @@ internal static class Scenes
         RagnarokView ragView = Wire.Make<RagnarokView>("RagnarokView", rag.ragnarokCanvas.transform);
         rag.ragnarokView = ragView;
         Wire.Nest(ragView, Boosts("boostClickAuto", "boostRage", "boostWave", "boostMeteor"));
+        ragView.boostClickAuto.interactable = ragView.boostRage.interactable = false;
+        ragView.boostWave.interactable = ragView.boostMeteor.interactable = false;
         Wire.Nest(ragView, "crownWindow: btnAttack");
         Wire.Off(ragView, "crownWindow", "bossFight");
         Portraits(ragView);
@@ -131,6 +137,10 @@ internal static class Scenes
         view.effect.greenStripes = new[] { Wire.Blank() };
         view.effect.redStripes = new[] { Wire.Blank() };
         Wire.Nest(view, Boosts("boostHealth", "boostHealthAuto", "boostAd", "boostDamage", "boostDamageAuto"));
+        // The four timed boosts start locked; LevelingController's cooldown timers unlock them
+        // (at once when no cooldown is left).
+        view.boostHealth.interactable = view.boostHealthAuto.interactable = false;
+        view.boostDamage.interactable = view.boostDamageAuto.interactable = false;
         Wire.Nest(view, "window: timeLeftText timeForViewImage watchButton closeButton closeButton2");
         Wire.Off(view, "levelupText");
         LevelingController leveling = Wire.Make<LevelingController>("LevelingController");
@@ -227,11 +237,16 @@ internal static class Scenes
     static void Slot(Transform content, string name, bool clickable)
     {
         GameObject slot = Wire.Obj(name, content);
-        Wire.Add<Image>(slot);
+        Image picture = Wire.Add<Image>(slot);
         if (clickable)
         {
             Wire.Add<Button>(slot);
         }
-        Wire.Add<ScrollContainerBehaviour>(slot);
+        ScrollContainerBehaviour behaviour = Wire.Add<ScrollContainerBehaviour>(slot);
+        // The slot's picture is its own image (a branch button shows its preview sprite); the
+        // lock cover is a "locked" label, off until the tree locks the slot.
+        behaviour.character = picture;
+        behaviour.closePart = Wire.Obj("closePart", slot.transform, false);
+        Wire.Add<Text>(behaviour.closePart).text = "locked";
     }
 }

@@ -130,7 +130,8 @@ internal static class Wire
 
     /// <summary>
     /// Fills one field: prefab fields from Resources, GameObject/Transform/Component with a child
-    /// named after the field, arrays and lists of those empty. Other types stay as they are.
+    /// named after the field, a Sprite with a blank one of that name, arrays and lists of those
+    /// empty. Other types stay as they are.
     /// </summary>
     static object Fill(Component c, FieldInfo f, Transform parent)
     {
@@ -151,6 +152,12 @@ internal static class Wire
         else if (t == typeof(Transform) || t == typeof(RectTransform))
         {
             value = Obj(f.Name, parent).transform;
+        }
+        else if (t == typeof(Sprite))
+        {
+            Sprite sprite = Blank();
+            sprite.name = f.Name;
+            value = sprite;
         }
         else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
         {

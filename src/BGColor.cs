@@ -8,17 +8,12 @@ using UnityEngine;
 public class BGColor
 {
     /// <summary>
-    /// Six digits (RRGGBB) give an opaque colour, eight (RRGGBBAA) take alpha from the string. A
-    /// leading '#' is skipped. Anything else gives white, so one bad data record does not throw.
+    /// Six digits (RRGGBB) give an opaque colour, eight (RRGGBBAA) take alpha from the string.
     /// </summary>
     public static Color HexToColor(string hex)
     {
-        byte r, g, b, a;
-        if (!TryParse(hex, out r, out g, out b, out a))
-        {
-            return Color.white;
-        }
-        return new Color(r / 255f, g / 255f, b / 255f, a / 255f);
+        float a = hex.Length == 8 ? Channel(hex, 6) : 1f;
+        return new Color(Channel(hex, 0), Channel(hex, 2), Channel(hex, 4), a);
     }
 
     /// <summary>
@@ -32,21 +27,8 @@ public class BGColor
         return color;
     }
 
-    private static bool TryParse(string hex, out byte r, out byte g, out byte b, out byte a)
+    private static float Channel(string hex, int index)
     {
-        r = g = b = a = 255;
-        if (hex == null)
-        {
-            return false;
-        }
-        hex = hex.TrimStart('#');
-        if (hex.Length != 6 && hex.Length != 8)
-        {
-            return false;
-        }
-        return byte.TryParse(hex.Substring(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out r)
-            && byte.TryParse(hex.Substring(2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out g)
-            && byte.TryParse(hex.Substring(4, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out b)
-            && (hex.Length == 6 || byte.TryParse(hex.Substring(6, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out a));
+        return int.Parse(hex.Substring(index, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture) / 255f;
     }
 }

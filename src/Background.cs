@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using UnityEngine;
 
 [System.Serializable]
 public class Background {
@@ -24,18 +23,6 @@ public class BackgroundContainer {
     [XmlArrayItem("background")]
     //empty list created
     public List<Background> backgrounds = new List<Background>();
-
-    const string FILE_EXTENTION = ".xml";
-    const string PATH = "Resources/TextAssets/";
-
-    public void Save(string fileName) {
-        var serializer = new XmlSerializer(typeof(BackgroundContainer));
-        // FileMode.Create overwrites any existing file. The file is written under
-        // Application.dataPath, which is normally writable only in the editor.
-        using (var stream = new FileStream(Path.Combine(Application.dataPath, PATH + fileName + FILE_EXTENTION), FileMode.Create)) {
-            serializer.Serialize(stream, this);
-        }
-    }
 
     public static BackgroundContainer LoadFromText(string text) {
         var serializer = new XmlSerializer(typeof(BackgroundContainer));

@@ -274,6 +274,7 @@ public class GameController : MonoBehaviour
         if(this.level == this.levelCount)
         {
             this.gameView.ShowReborn();
+            this.gameView.ShowShare(this.character.name);
         }
     }
 
@@ -359,6 +360,7 @@ public class GameController : MonoBehaviour
         }
 
         BGGameAnalytics.Instance.LogLevelStart(this.level);
+        BGPlayServices.Instance.UnlockAchievementByLevel(this.level);
 
         // Clearing the flag lets taps and CheckScore work again for the new level.
         this.evolution = false;

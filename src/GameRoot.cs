@@ -103,7 +103,7 @@ public class GameRoot : MonoBehaviour {
       // The start scene is Creature while level is within the level count. After that it is
       // Leveling once at least two maps are marked as conquered, and Map otherwise.
       if (level <= XmlManager.Instance.GetLevelCount()) 
-         SceneManager.LoadSceneAsync("Creature").AsAsyncOperationObservable();
+         SceneManager.LoadSceneAsync(sceneCurrent = "Creature").AsAsyncOperationObservable();
       else {
          List<MapSpecie> listMapSpecies =  XmlManager.Instance.GetSpecies();
          int countConquered = 0;
@@ -113,9 +113,9 @@ public class GameRoot : MonoBehaviour {
             countConquered += PlayerPrefs.GetInt("mapSave" + listMapSpecies[i].id);
          }
          if (countConquered >= 2) {
-            SceneManager.LoadSceneAsync("Leveling").AsAsyncOperationObservable();
+            SceneManager.LoadSceneAsync(sceneCurrent = "Leveling").AsAsyncOperationObservable();
          } else {
-            SceneManager.LoadSceneAsync("Map").AsAsyncOperationObservable();
+            SceneManager.LoadSceneAsync(sceneCurrent = "Map").AsAsyncOperationObservable();
          }
       }
    }
@@ -130,8 +130,8 @@ public class GameRoot : MonoBehaviour {
 
       exitDuration = 0;
       
-      // Both fields are still null here, so a back press in the first scene goes to the exit
-      // prompt rather than to another scene.
+      // Both fields name the first scene here, so a back press in the first scene goes to the
+      // exit prompt rather than to another scene.
       scenePrevious = sceneCurrent;
 
       isFirstLaunch = true;

@@ -629,6 +629,7 @@ public class LevelingController : MonoBehaviour
                 levelingView.boostDamageAuto.gameObject.SetActive(true);
 
             GameRoot.Instance.levelHealth = levelHealth;
+            GameRoot.Instance.scoreHealth = scoreHealth;
             // Reloads the thresholds and food lists for the new level. Without this, the next
             // comparison would use the old level's threshold.
             InitAttributes();
@@ -687,6 +688,7 @@ public class LevelingController : MonoBehaviour
                 levelingView.boostDamageAuto.gameObject.SetActive(true);
 
             GameRoot.Instance.levelDamage = levelDamage;
+            GameRoot.Instance.scoreDamage = scoreDamage;
             InitAttributes();
         }
         else

@@ -511,6 +511,7 @@ public class MapController : MonoBehaviour
 
         GameRoot.Instance.currentMapWar = currentMapWar;
         GameRoot.Instance.SaveProgress();
+        mapView.HidePanelPreview();
         GameRoot.Instance.SwitchScene("War");
     }
 

@@ -36,8 +36,7 @@ public class XmlManager
 
     /// <summary>
     /// Loads every file synchronously, since GameRoot reads a specie in the same Awake. A second
-    /// call does nothing, so changes made to the shared objects are kept. Every getter calls it
-    /// too, in case a scene asks before GameRoot is awake.
+    /// call does nothing, so changes made to the shared objects are kept.
     /// </summary>
     public void Init()
     {
@@ -66,7 +65,6 @@ public class XmlManager
     /// </summary>
     public int GetLevelCount()
     {
-        Init();
         int count = 0;
         foreach (Character character in this.characters)
         {
@@ -83,7 +81,6 @@ public class XmlManager
     /// </summary>
     public int GetPathCountByLevel(int level)
     {
-        Init();
         int count = 0;
         foreach (Character character in this.characters)
         {
@@ -97,13 +94,11 @@ public class XmlManager
 
     public List<Character> GetCharacters()
     {
-        Init();
         return this.characters;
     }
 
     public Character GetCharacterById(string id)
     {
-        Init();
         foreach (Character character in this.characters)
         {
             if (character.id == id)
@@ -116,7 +111,6 @@ public class XmlManager
 
     public Character GetCharacterByLevelPath(int level, int levelPath)
     {
-        Init();
         foreach (Character character in this.characters)
         {
             if (character.level == level && character.levelPath == levelPath)
@@ -133,7 +127,6 @@ public class XmlManager
     /// </summary>
     public List<MapSpecie> GetSpecies()
     {
-        Init();
         return new List<MapSpecie>(this.species);
     }
 
@@ -143,11 +136,6 @@ public class XmlManager
     /// </summary>
     public MapSpecie GetSpecieById(string id)
     {
-        Init();
-        if (string.IsNullOrEmpty(id))
-        {
-            return null;
-        }
         foreach (MapSpecie specie in this.species)
         {
             if (specie.id == id)
@@ -160,7 +148,6 @@ public class XmlManager
 
     public MapSpecie GetSpecieByMap(string mapId)
     {
-        Init();
         foreach (MapSpecie specie in this.species)
         {
             if (specie.mapId == mapId)
@@ -173,7 +160,6 @@ public class XmlManager
 
     public MapConqueror GetMapConqueror(string mapId)
     {
-        Init();
         foreach (MapConqueror mapConqueror in this.mapConquerors)
         {
             if (mapConqueror.mapId == mapId)
@@ -190,7 +176,6 @@ public class XmlManager
     /// </summary>
     public List<string> GetEnemySpeciesForRagnarok()
     {
-        Init();
         List<string> prefabs = new List<string>();
         foreach (MapSpecie specie in this.species)
         {
@@ -209,7 +194,6 @@ public class XmlManager
 
     public Attribute GetAttributeByLevel(string name, int level)
     {
-        Init();
         foreach (Attribute attribute in this.attributes)
         {
             if (attribute.name == name && attribute.level == level)
@@ -225,7 +209,6 @@ public class XmlManager
     /// </summary>
     public int GetAttributeLevelCount(string name)
     {
-        Init();
         int count = 0;
         foreach (Attribute attribute in this.attributes)
         {
@@ -242,7 +225,6 @@ public class XmlManager
     /// </summary>
     public Boost GetBoost(string id, int level)
     {
-        Init();
         foreach (Boost boost in this.boosts)
         {
             if (boost.id == id && boost.level == level)
@@ -258,7 +240,6 @@ public class XmlManager
     /// </summary>
     public int GetBoostLevelCount(string id)
     {
-        Init();
         int count = 0;
         foreach (Boost boost in this.boosts)
         {
@@ -276,7 +257,6 @@ public class XmlManager
     /// </summary>
     public List<string> GetAvailableBoosts(int levelHealth, int levelDamage, string sceneName)
     {
-        Init();
         List<string> ids = new List<string>();
         foreach (Boost boost in this.boosts)
         {
@@ -293,7 +273,6 @@ public class XmlManager
     /// </summary>
     public Background GetBackground(int levelHealth, int levelDamage)
     {
-        Init();
         Background result = null;
         foreach (Background background in this.backgrounds)
         {
@@ -308,7 +287,6 @@ public class XmlManager
 
     public List<Food> GetFood()
     {
-        Init();
         return this.foods;
     }
 
@@ -317,7 +295,6 @@ public class XmlManager
     /// </summary>
     public List<Food> GetFoodByLevel(string type, int level)
     {
-        Init();
         List<Food> result = new List<Food>();
         foreach (Food food in this.foods)
         {

@@ -30,6 +30,17 @@ namespace UnityEngine
                     Lifecycle.Send(b, "OnApplicationQuit");
                 }
             }
+            // Then every object is unloaded (OnDisable, OnDestroy) as Unity does on quit: the
+            // scene's first, the persistent ones created at boot last.
+            GameObject[] all = PlayerLoop.objects.ToArray();
+            Array.Reverse(all);
+            foreach (GameObject go in all)
+            {
+                if (go.transform.parent == null)
+                {
+                    Lifecycle.DestroyNow(go);
+                }
+            }
             PlayerPrefs.Save();
             isQuitRequested = true;
             if (quitting != null)
