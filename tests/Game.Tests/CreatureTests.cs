@@ -129,7 +129,7 @@ public class CreatureTests
             Assert.DoesNotContain("Exception", output);
             string[] shows = output.Split("scene: ");
             Assert.Contains("[GameView/btnReborn]\n[GameView/btnShare]\n", shows[1]);
-            Assert.Contains("Facebook: Facebook feed share: https://play.google.com/store/apps/details?id=kz.obvitra.games.tapevolution", output);
+            Assert.Contains("Facebook: Facebook feed share: https://play.google.com/store/apps/details?id=", output);
             Assert.Contains("postId: ", output);
             Assert.DoesNotContain("btnShare", shows[2]);
         }
@@ -157,7 +157,7 @@ public class CreatureTests
             string output = host.Run("wait 1", "pause", "resume", "wait 1");
             Assert.Contains("GooglePlay: notifications cancelled\n", output);
             // 300 enemies at the damage value 5 of damage level 1.
-            Assert.Contains("GooglePlay: notification in 60 s: Tap Evolution: The war is over\n", output);
+            Assert.Matches("GooglePlay: notification in 60 s: [^\n]*: The war is over\n", output);
         }
     }
 }

@@ -1,6 +1,4 @@
-using System.IO;
 using System.Linq;
-using System.Text.Json;
 using Xunit;
 
 /// <summary>Jobs 5, 6 and 7: the evolution tree, reborn, the boost shop and friend invites.</summary>
@@ -13,14 +11,6 @@ public class EvolutionTests
     static string[] Open(params string[] then)
     {
         return new[] { "wait 1", "click pieButton", "wait 1", "click PieControll/evolution", "wait 1" }.Concat(then).ToArray();
-    }
-
-    static JsonElement Prefs(HostSession host, string kind, string key)
-    {
-        using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(host.SaveFolder, "prefs.json"))))
-        {
-            return doc.RootElement.GetProperty(kind).GetProperty(key).Clone();
-        }
     }
 
     [Fact]
@@ -41,8 +31,8 @@ public class EvolutionTests
             Assert.DoesNotContain("select/closePart", shows[2]);
             Assert.StartsWith("Evolution\n", shows[3]);
             Assert.StartsWith("Creature\n", shows[4]);
-            Assert.Equal(3, Prefs(host, "ints", "PLAYER_PREFS_LEVEL_PATH:0").GetInt32());
-            Assert.Equal(7, Prefs(host, "ints", "PLAYER_PREFS_LEVEL:0").GetInt32());
+            Assert.Equal(3, int.Parse(host.Saved("PLAYER_PREFS_LEVEL_PATH:0")));
+            Assert.Equal(7, int.Parse(host.Saved("PLAYER_PREFS_LEVEL:0")));
         }
     }
 
@@ -73,7 +63,7 @@ public class EvolutionTests
             Assert.DoesNotContain("select/closePart", shows[1]);
             Assert.StartsWith("Evolution\n", shows[2]);
             Assert.DoesNotContain("EVENT_SELECT_BRANCH", output);
-            Assert.Equal(2, Prefs(host, "ints", "PLAYER_PREFS_LEVEL_PATH:0").GetInt32());
+            Assert.Equal(2, int.Parse(host.Saved("PLAYER_PREFS_LEVEL_PATH:0")));
         }
     }
 
@@ -89,8 +79,8 @@ public class EvolutionTests
             string output = host.Run(Open("show", "click btReborn", "wait 1", "show", "quit"));
             Assert.DoesNotContain("txtReborn", output);
             Assert.Contains("[" + Shop + "btnUpgrade]", output.Split("scene: ")[2]);
-            Assert.Equal(8, Prefs(host, "ints", "PLAYER_PREFS_LEVEL:0").GetInt32());
-            Assert.Equal(3, Prefs(host, "ints", "PLAYER_PREFS_LEVEL_HEALTH").GetInt32());
+            Assert.Equal(8, int.Parse(host.Saved("PLAYER_PREFS_LEVEL:0")));
+            Assert.Equal(3, int.Parse(host.Saved("PLAYER_PREFS_LEVEL_HEALTH")));
         }
         using (var host = new HostSession())
         {
@@ -102,17 +92,17 @@ public class EvolutionTests
             // Back at the last level with the forms to pick again; the shop waits past it.
             Assert.Contains("[" + Tree + "boar] boar_preview\n", shows[2]);
             Assert.DoesNotContain("BoostUpgrade", shows[2]);
-            Assert.Equal(7, Prefs(host, "ints", "PLAYER_PREFS_LEVEL:0").GetInt32());
-            Assert.Equal(1, Prefs(host, "ints", "PLAYER_PREFS_LEVEL_HEALTH").GetInt32());
-            Assert.Equal(0, Prefs(host, "ints", "mapSaveboar").GetInt32());
-            Assert.Equal("100", Prefs(host, "strings", "PLAYER_PREFS_POPULATION_COUNT").GetString());
-            Assert.Equal("", Prefs(host, "strings", "PLAYER_PREFS_CURRENT_MAP_WAR").GetString());
+            Assert.Equal(7, int.Parse(host.Saved("PLAYER_PREFS_LEVEL:0")));
+            Assert.Equal(1, int.Parse(host.Saved("PLAYER_PREFS_LEVEL_HEALTH")));
+            Assert.Equal(0, int.Parse(host.Saved("mapSaveboar")));
+            Assert.Equal("100", host.Saved("PLAYER_PREFS_POPULATION_COUNT"));
+            Assert.Equal("", host.Saved("PLAYER_PREFS_CURRENT_MAP_WAR"));
             // 1 kept, plus boar's 2 and spider's 4.
-            Assert.Equal(7, Prefs(host, "floats", "PREFS_ADDITIONAL_PPS").GetSingle());
+            Assert.Equal("7", host.Saved("PREFS_ADDITIONAL_PPS"));
 
             output = host.Run(Open("click scrollViewContent/bull", "wait 4.1", "show", "quit"));
             Assert.Contains("scene: Map\n", output);
-            Assert.Equal(8, Prefs(host, "ints", "PLAYER_PREFS_LEVEL:0").GetInt32());
+            Assert.Equal(8, int.Parse(host.Saved("PLAYER_PREFS_LEVEL:0")));
         }
     }
 
@@ -133,8 +123,8 @@ public class EvolutionTests
             Assert.Contains(Shop + "btnBoostHealth/cost: -20\n" + Shop + "btnBoostHealth/level: Level:2\n", shows[2]);
             // 20 for the next health level is more than 15; the wave is at its top.
             Assert.Equal(shows[2].Split('\n').Where(l => l.StartsWith(Shop)), shows[3].Split('\n').Where(l => l.StartsWith(Shop)));
-            Assert.Equal(15, Prefs(host, "ints", "relics").GetInt32());
-            Assert.Equal(2, Prefs(host, "ints", "boostHealthLevel").GetInt32());
+            Assert.Equal(15, int.Parse(host.Saved("relics")));
+            Assert.Equal(2, int.Parse(host.Saved("boostHealthLevel")));
         }
     }
 
@@ -157,7 +147,7 @@ public class EvolutionTests
             Assert.Contains(Shop + "amountOfRelics: 5\n", shows[3]);
             Assert.DoesNotContain("fbWindow", shows[3]);
             Assert.Single(output.Split("EVENT_INVITE_FRIENDS").Skip(1));
-            Assert.Equal(5, Prefs(host, "ints", "relics").GetInt32());
+            Assert.Equal(5, int.Parse(host.Saved("relics")));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.Json;
 
 /// <summary>
 /// Runs the start program (host) on a save folder, as a person would: typed commands in, printed lines out.
@@ -34,6 +35,22 @@ public sealed class HostSession : IDisposable
     {
         Directory.CreateDirectory(SaveFolder);
         File.WriteAllText(Path.Combine(SaveFolder, "prefs.json"), json);
+    }
+
+    /// <summary>A value of the save the host left (from ints, floats or strings), as text; null when missing.</summary>
+    public string Saved(string key)
+    {
+        using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(SaveFolder, "prefs.json"))))
+        {
+            foreach (JsonProperty part in doc.RootElement.EnumerateObject())
+            {
+                if (part.Value.TryGetProperty(key, out JsonElement value))
+                {
+                    return value.ToString();
+                }
+            }
+        }
+        return null;
     }
 
     public void Dispose()

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text.Json;
 using Xunit;
 
 /// <summary>Jobs 14-16 (Leveling, its boosts, rate us) and the drone, through the host.</summary>
@@ -14,25 +12,9 @@ public class LevelingTests
             + ",\"PLAYER_PREFS_LEVEL_DAMAGE\":" + damage + ints + "},\"floats\":{" + floats + "},\"strings\":{" + strings + "}}";
     }
 
-    /// <summary>A value of the save the host left (floats, ints or strings); null when missing.</summary>
-    static string Saved(HostSession host, string key)
-    {
-        using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(host.SaveFolder, "prefs.json"))))
-        {
-            foreach (JsonProperty part in doc.RootElement.EnumerateObject())
-            {
-                if (part.Value.TryGetProperty(key, out JsonElement value))
-                {
-                    return value.ToString();
-                }
-            }
-        }
-        return null;
-    }
-
     static float Score(HostSession host, string stat)
     {
-        return float.Parse(Saved(host, "PLAYER_PREFS_SCORE_" + stat), System.Globalization.CultureInfo.InvariantCulture);
+        return float.Parse(host.Saved("PLAYER_PREFS_SCORE_" + stat), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     static string[] Repeat(string command, int times)
@@ -89,7 +71,7 @@ public class LevelingTests
             // 2 for the boosted tap, 1 after it ended, 0.1 a second of ad boost; the auto boost 1 a second for 10 s.
             Assert.InRange(Score(host, "HEALTH"), 3.1f, 3.4f);
             Assert.InRange(Score(host, "DAMAGE"), 10f, 10.4f);
-            Assert.InRange(float.Parse(Saved(host, "boostAdLevelingTimeLeft")), 14390, 14399);
+            Assert.InRange(float.Parse(host.Saved("boostAdLevelingTimeLeft")), 14390, 14399);
         }
     }
 
@@ -105,7 +87,7 @@ public class LevelingTests
             Assert.Contains("Toast/toastText: Ooops! Your ad is not ready yet.\n", shows[1]);
             Assert.DoesNotContain("window/watchButton", shows[1]);
             Assert.Contains("LevelingView/window/timeLeftText: 2:59:5", shows[2]);
-            Assert.InRange(float.Parse(Saved(host, "boostAdLevelingTimeLeft")), 3600 + 7200 - 10, 3600 + 7200);
+            Assert.InRange(float.Parse(host.Saved("boostAdLevelingTimeLeft")), 3600 + 7200 - 10, 3600 + 7200);
         }
     }
 
@@ -124,7 +106,7 @@ public class LevelingTests
             // The health boost still cools down (1400 s left) and says so; the damage one is free again.
             Assert.Contains("[LevelingView/boostHealth] (off)\nLevelingView/boostHealth/boostHealthCooldown: 139", output);
             Assert.Contains("[LevelingView/boostDamage]\n", output);
-            Assert.Equal("0", Saved(host, "boostAdLevelingTimeLeft"));
+            Assert.Equal("0", host.Saved("boostAdLevelingTimeLeft"));
             Assert.Equal(0, Score(host, "HEALTH"));
         }
     }
@@ -157,7 +139,7 @@ public class LevelingTests
             Assert.Contains("[RateUsView/panelRateUs/btnStar3] imgStarActive\n[RateUsView/panelRateUs/btnStar4] imgStarInactive\n", shows[2]);
             Assert.Contains("GooglePlay: rating page", output);
             Assert.DoesNotContain("btnRate", shows[3]);
-            Assert.Equal("1", Saved(host, "PLAYER_PREFS_RATE_US"));
+            Assert.Equal("1", host.Saved("PLAYER_PREFS_RATE_US"));
             // The tap boost doubles the tap.
             Assert.Equal(2, Score(host, "HEALTH"));
         }
@@ -175,15 +157,15 @@ public class LevelingTests
             Assert.Contains("please rate first", output);
             Assert.Contains("[RateUsView/panelRateUs/btnRate]", shows[1]);
             Assert.DoesNotContain("btnRate", shows[2]);
-            Assert.Null(Saved(host, "PLAYER_PREFS_RATE_US"));
+            Assert.Null(host.Saved("PLAYER_PREFS_RATE_US"));
 
             host.WritePrefs(Save(3, 2, "\"PLAYER_PREFS_SCORE_DAMAGE\":25"));
             Assert.DoesNotContain("btnRate", Run(host, open, "click btnLater", "show", "quit"));
-            Assert.Null(Saved(host, "PLAYER_PREFS_RATE_US"));
+            Assert.Null(host.Saved("PLAYER_PREFS_RATE_US"));
 
             host.WritePrefs(Save(3, 2, "\"PLAYER_PREFS_SCORE_DAMAGE\":25"));
             Assert.DoesNotContain("btnRate", Run(host, open, "click btnDecline", "show", "quit"));
-            Assert.Equal("2", Saved(host, "PLAYER_PREFS_RATE_US"));
+            Assert.Equal("2", host.Saved("PLAYER_PREFS_RATE_US"));
 
             host.WritePrefs(Save(3, 2, "\"PLAYER_PREFS_SCORE_DAMAGE\":25", ",\"PLAYER_PREFS_RATE_US\":2"));
             Assert.DoesNotContain("[Drone/btnDrone]", Run(host, "wait 1", "tap PanelClickDamage 100 100", "show", "quit"));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -16,11 +15,6 @@ public class MapTests
     internal static string Ago(double hours)
     {
         return ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds - (long)(hours * 3600000)).ToString();
-    }
-
-    internal static string Saved(HostSession host)
-    {
-        return File.ReadAllText(Path.Combine(host.SaveFolder, "prefs.json"));
     }
 
     [Fact]
@@ -115,7 +109,7 @@ public class MapTests
             string away = host.Run("wait 1.2", "show", "quit");
             Assert.Contains("MapView/windowWatchAd/txtIdlePopulation: 129600\n", away);
             Assert.Contains("MapView/txtPopulation: 130802\n", away);
-            Assert.Matches("\"boostMapPopulationTimeLeft\":\\s*0\\b", Saved(host));
+            Assert.Equal("0", host.Saved("boostMapPopulationTimeLeft"));
         }
     }
 
@@ -130,7 +124,7 @@ public class MapTests
             Assert.Contains("MapView/panelPreview/txtPopulationNeed: -20\n", output);
             Assert.DoesNotContain("scene: War", output);
             Assert.DoesNotContain("EVENT_WAR_START", output);
-            Assert.Matches("\"relics\":\\s*19\\b", Saved(host));
+            Assert.Equal("19", host.Saved("relics"));
         }
     }
 }

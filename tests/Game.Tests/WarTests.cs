@@ -95,10 +95,9 @@ public class WarTests
             Assert.Contains("[BossContainer/BossView/crownWindow/btnMap]\n", shows[3]);
             Assert.StartsWith("Map\n", shows[4]);
             Assert.Contains("[MapView/scrollContent/Spider/button] (off)\n", shows[4]);
-            string saved = MapTests.Saved(host);
-            Assert.Matches("\"relics\":\\s*25\\b", saved);
-            Assert.Matches("\"mapSavespider\":\\s*1\\b", saved);
-            Assert.Matches("\"PLAYER_PREFS_CAN_REBORN\":\\s*1\\b", saved);
+            Assert.Equal("25", host.Saved("relics"));
+            Assert.Equal("1", host.Saved("mapSavespider"));
+            Assert.Equal("1", host.Saved("PLAYER_PREFS_CAN_REBORN"));
             Assert.DoesNotContain("Exception", output);
         }
     }
@@ -119,7 +118,7 @@ public class WarTests
             Assert.Contains("[RagnarokContainer/RagnarokCanvas/RagnarokView/crownWindow/btnAttack]\n", output);
             Assert.Contains("[MapView/scrollContent/Ragnarok/button] (off)\n", output);
             // 30 - 20 paid + 50 won.
-            Assert.Matches("\"relics\":\\s*60\\b", MapTests.Saved(host));
+            Assert.Equal("60", host.Saved("relics"));
             Assert.DoesNotContain("Exception", output);
         }
     }
