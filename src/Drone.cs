@@ -31,16 +31,8 @@ public class Drone : MonoBehaviour
     {
         disposables = new CompositeDisposable();
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_DRONE_LAUNCH_AD).Subscribe(msg => {
-            OnMessage(msg);
-        }).AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_DRONE_LAUNCH_FREE).Subscribe(msg => {
-            OnMessage(msg);
-        }).AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_DRONE_LAUNCH_RATE_US).Subscribe(msg => {
-            OnMessage(msg);
-        }).AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_DISABLE_DRONE).Subscribe(msg => {
+        // OnMessage picks the launch and disable messages out of all the others.
+        MessageBroker.Default.Receive<MessageBase>().Subscribe(msg => {
             OnMessage(msg);
         }).AddTo(disposables);
     }

@@ -10,8 +10,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         Transform m_Parent;
         Vector3 m_LocalPosition;
-        Vector3 m_LocalScale = Vector3.one;
-        Vector3 m_LocalEulerAngles;
 
         internal Transform()
         {
@@ -88,22 +86,14 @@ namespace UnityEngine
             set { m_LocalPosition = m_Parent == null ? value : value - m_Parent.position; }
         }
 
-        public Vector3 localScale
-        {
-            get { return m_LocalScale; }
-            set { m_LocalScale = value; }
-        }
+        public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalEulerAngles; }
-            set { m_LocalEulerAngles = value; }
-        }
+        public Vector3 localEulerAngles { get; set; }
 
         public Vector3 eulerAngles
         {
-            get { return m_Parent == null ? m_LocalEulerAngles : m_Parent.eulerAngles + m_LocalEulerAngles; }
-            set { m_LocalEulerAngles = m_Parent == null ? value : value - m_Parent.eulerAngles; }
+            get { return m_Parent == null ? localEulerAngles : m_Parent.eulerAngles + localEulerAngles; }
+            set { localEulerAngles = m_Parent == null ? value : value - m_Parent.eulerAngles; }
         }
 
         // A snapshot, so destroying or moving children while iterating is safe.
@@ -112,17 +102,13 @@ namespace UnityEngine
         internal virtual void CopyFrom(Transform source)
         {
             m_LocalPosition = source.m_LocalPosition;
-            m_LocalScale = source.m_LocalScale;
-            m_LocalEulerAngles = source.m_LocalEulerAngles;
+            localScale = source.localScale;
+            localEulerAngles = source.localEulerAngles;
         }
     }
 
     public sealed class RectTransform : Transform
     {
-        Vector2 m_SizeDelta = new Vector2(100, 100);
-        Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
-        Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchoredPosition
         {
@@ -130,35 +116,19 @@ namespace UnityEngine
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
 
-        public Vector2 sizeDelta
-        {
-            get { return m_SizeDelta; }
-            set { m_SizeDelta = value; }
-        }
+        public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
 
-        public Vector2 pivot
-        {
-            get { return m_Pivot; }
-            set { m_Pivot = value; }
-        }
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMin
-        {
-            get { return m_AnchorMin; }
-            set { m_AnchorMin = value; }
-        }
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMax
-        {
-            get { return m_AnchorMax; }
-            set { m_AnchorMax = value; }
-        }
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 
         public Rect rect
         {
             get
             {
-                return new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
+                return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
             }
         }
 
@@ -168,10 +138,10 @@ namespace UnityEngine
             var rt = source as RectTransform;
             if (rt != null)
             {
-                m_SizeDelta = rt.m_SizeDelta;
-                m_Pivot = rt.m_Pivot;
-                m_AnchorMin = rt.m_AnchorMin;
-                m_AnchorMax = rt.m_AnchorMax;
+                sizeDelta = rt.sizeDelta;
+                pivot = rt.pivot;
+                anchorMin = rt.anchorMin;
+                anchorMax = rt.anchorMax;
             }
         }
     }
