@@ -183,19 +183,10 @@ internal static class Wire
         return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
     }
 
-    /// <summary>A sprite over a plain opaque texture.</summary>
+    /// <summary>A sprite over a plain opaque texture (a new texture is opaque white).</summary>
     public static Sprite Blank(int size = 64)
     {
-        Texture2D tex = new Texture2D(size, size);
-        for (int x = 0; x < size; x++)
-        {
-            for (int y = 0; y < size; y++)
-            {
-                tex.SetPixel(x, y, Color.white);
-            }
-        }
-        tex.Apply();
-        return Sprite.Create(tex, new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f));
+        return Sprite.Create(new Texture2D(size, size), new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f));
     }
 
     /// <summary>A territory shape: an opaque disc touching the edges, transparent corners.</summary>
