@@ -646,7 +646,6 @@ public class LevelingController : MonoBehaviour
         {
             if (levelDamage < XmlManager.Instance.GetAttributeLevelCount("damage"))
             {
-                BGGameAnalytics.Instance.LogLevelHealth(levelDamage);
                 levelDamage++;
                 if (AudioService.Instance.GetSoundStatus())
                 {
@@ -656,7 +655,7 @@ public class LevelingController : MonoBehaviour
                     MessageBroker.Default.Publish(MessageBase.Create(this, 1025, null));
                 if (levelHealth == 10 && levelDamage == 10)
                     MessageBroker.Default.Publish(MessageBase.Create(this, 1032, "leveling navigation to upgrade"));
-                BGGameAnalytics.Instance.LogLevelHealth(levelDamage);
+                BGGameAnalytics.Instance.LogLevelDamage(levelDamage);
                 levelingView.RenderLevelUpText("Damage");
                 Background sceneBackground = XmlManager.Instance.GetBackground(levelHealth, levelDamage);
                 if (sceneBackground != null)

@@ -47,6 +47,9 @@ public class LevelingTests
             Assert.Contains("LevelingView/txtBarHealth: 2\n", shows[2]);
             Assert.Contains("LevelingView/levelupText: Damage Level UP!\n", shows[3]);
             Assert.Contains("LevelingView/txtBarDamage: Max\n", shows[3]);
+            // Each level-up logs its own stat's event once, with the new level.
+            Assert.Equal(new[] { "GameAnalytics: EVENT_LEVEL_HEALTH:2 1", "GameAnalytics: EVENT_LEVEL_DAMAGE:4 1" },
+                output.Split('\n').Where(line => line.StartsWith("GameAnalytics: EVENT_LEVEL_")));
             // The bars restart: one tap after the level-up, none counted at Max.
             Assert.Equal(1, Score(host, "HEALTH"));
             Assert.Equal(0, Score(host, "DAMAGE"));
