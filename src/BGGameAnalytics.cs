@@ -143,7 +143,7 @@ public class BGGameAnalytics : MonoBehaviour
     public void LogAdWatched()
     {
         GameRoot.Instance.watchAdCount += 1;
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(EVENT_WATCH_AD, GameRoot.Instance.watchAdCount);
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(WATCH_AD, GameRoot.Instance.watchAdCount);
     }
 
     public void LogInviteFriends(float friendCount)

@@ -145,10 +145,10 @@ public class BoostUpgrade : MonoBehaviour
     }
 
     /// <summary>
-    /// Disposing ends the polling for good, because Start runs only once and a re-enabled panel
-    /// does not recreate it.
+    /// The polling lives as long as the panel, because Start runs only once; a panel hidden and
+    /// shown again still has current numbers.
     /// </summary>
-    private void OnDisable()
+    private void OnDestroy()
     {
         disposable.Dispose();
     }

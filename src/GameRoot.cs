@@ -361,8 +361,10 @@ public class GameRoot : MonoBehaviour {
    }
 
    private void OnDisable() {
-      // Progress is also saved when this object is disabled or destroyed.
-      SaveProgress();
+      // Progress is also saved when this object is disabled or destroyed; a second copy that
+      // destroys itself in Awake holds no progress and saves nothing.
+      if (Instance == this)
+         SaveProgress();
    }
 
    private void OnApplicationQuit() {

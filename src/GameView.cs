@@ -52,6 +52,7 @@ public class GameView : MonoBehaviour
     private Color colorBgX4;
     private Color colorBgX5;
     private string shareCharacterName;
+    private Coroutine hideShare;
 
     private bool isEvolution;
     private Tweener scoreTween;
@@ -107,8 +108,8 @@ public class GameView : MonoBehaviour
         else if (buttonId == btnEvolution.GetInstanceID())
         {
             // The evolve button has two roles: once RenderEvolution has set isEvolution it
-            // triggers the transmute and score reset, otherwise it publishes
-            // CREATE_SUPER_CHARACTER.
+            // triggers the transmute and score reset, otherwise it counts as a tap through
+            // CLICK_EVOLUTION.
             if (isEvolution)
             {
                 isEvolution = false;
@@ -121,8 +122,7 @@ public class GameView : MonoBehaviour
                 MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_CLICK_EVOLUTION));
                 MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_RESET_SCORE));
 
-                // Disabled until the next RenderEvolution, so a double tap cannot publish
-                // TRANSMUTE_CHARACTER twice.
+                // Disabled until the next creature is shown, so a double tap cannot evolve twice.
                 btnEvolution.interactable = false;
                 btnEvolution.GetComponent<Image>().raycastTarget = false;
             }
@@ -158,9 +158,12 @@ public class GameView : MonoBehaviour
     {
         btnShare.gameObject.SetActive(true);
         shareCharacterName = characterName;
-        // Each call starts its own timer, so an earlier timer can hide the button less than 10 s
-        // after a later call.
-        StartCoroutine(HideShareCoroutine());
+        // Each call restarts the timer, so the button stays 10 s after the latest call.
+        if (hideShare != null)
+        {
+            StopCoroutine(hideShare);
+        }
+        hideShare = StartCoroutine(HideShareCoroutine());
     }
 
     private IEnumerator HideShareCoroutine()
@@ -179,6 +182,8 @@ public class GameView : MonoBehaviour
         // False keeps the prefab's local layout instead of converting its world position into the
         // container.
         character.transform.SetParent(characterContainer, false);
+        btnEvolution.interactable = true;
+        btnEvolution.GetComponent<Image>().raycastTarget = true;
 
     }
     public void RenderScoreBar(float fillAmount)
@@ -193,7 +198,8 @@ public class GameView : MonoBehaviour
     public void Transmute()
     {
         // Toggles the character and the sparkle parent every second until the view is disabled;
-        // the subscription lives only in disposable, so it stops on OnDisable and not before.
+        // a new call replaces the running toggle, which lives only in disposable.
+        disposable.Clear();
         Observable.Timer(TimeSpan.FromSeconds(1))
             .RepeatSafe()
             .Do(_ =>
@@ -216,7 +222,8 @@ public class GameView : MonoBehaviour
     public void RenderAdBoost(float duration)
     {
         // Fills linearly from 0 to full over the boost duration and hides the button when done;
-        // calling again restarts from zero.
+        // calling again stops the running fill and restarts from zero.
+        imgBoostAd.DOKill();
         imgBoostAd.DOFillAmount(1, duration).ChangeStartValue(0f).OnComplete(() => HideAdBoost()).SetEase(Ease.Linear);
     }
     public void HideAdBoost()

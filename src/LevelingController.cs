@@ -167,8 +167,8 @@ public class LevelingController : MonoBehaviour
     void OnDisable()
     {
         // Subscriptions end before saving, so no timer callback changes the values while they are
-        // written to GameRoot.
-        disposables.Dispose();
+        // written to GameRoot. Clear keeps the container open for the next OnEnable.
+        disposables.Clear();
         // The exit timestamp saved here is what the next visit subtracts from to credit offline
         // progress.
         PlayerPrefs.SetString("PLAYER_PREFS_TIME_LEVELING", GetLongTime().ToString());
@@ -338,13 +338,11 @@ public class LevelingController : MonoBehaviour
                 valueActiveHealth = boost.value;
                 boostHealthCooldown = boost.cooldown;
                 Debug.Log("lvl: " + levelBoostHealth);
-                // This duration timer is not added to disposables, so it can still fire after this
-                // screen is disabled.
                 Observable.Timer(TimeSpan.FromSeconds(boost.duration)).Subscribe(_ =>
                 {
                     if (levelingView.boostHealthDuration.fillAmount == 1)
                         valueActiveHealth = 1;
-                });
+                }).AddTo(disposables);
                 Observable.Timer(TimeSpan.FromSeconds(boost.cooldown)).Subscribe(_ =>
                 {
                     levelingView.boostHealth.interactable = true;

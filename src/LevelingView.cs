@@ -223,7 +223,9 @@ public class LevelingView : MonoBehaviour
         levelupText.color = Color.white;
         levelupText.text = attribute + " Level UP!";
         // The text fades from white to transparent over 3 seconds and is then hidden. The color is
-        // reset to white first so that a second level-up does not start already faded.
+        // reset to white first so that a second level-up does not start already faded, and the
+        // earlier fade is stopped so that it does not hide the new text.
+        levelupText.DOKill();
         levelupText.DOFade(0, 3).SetEase(Ease.Linear).OnComplete(() =>
         {
             levelupText.gameObject.SetActive(false);

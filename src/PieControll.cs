@@ -46,6 +46,8 @@ public class PieControll : MonoBehaviour {
 
     private bool isSettings;
 
+    private CompositeDisposable disposable;
+
     void Start () {
         pieButton.onClick.AddListener(() => { OnClick(pieButton.GetInstanceID()); });
         map.onClick.AddListener(() => { OnClick(map.GetInstanceID()); });
@@ -82,12 +84,17 @@ public class PieControll : MonoBehaviour {
     }
 
     void OnEnable () {
-        // A BONUSEND message force-closes the ring; AddTo ends the subscription when this
-        // component is destroyed.
+        // A BONUSEND message force-closes the ring; the subscription ends when this component is
+        // disabled, and each enable makes it again.
+        disposable = new CompositeDisposable();
         MessageBroker.Default.Receive<MessageBase> ().Where (msg => msg.id == (int)GameShareData.EVENT_PIE_CONTROLL_HIDE).Subscribe (msg => {
             isActive = false;
             Hide();
-        }).AddTo (this);
+        }).AddTo (disposable);
+    }
+
+    void OnDisable () {
+        disposable.Dispose();
     }
     
     private void OnClick (int buttonId) {
@@ -213,8 +220,8 @@ public class PieControll : MonoBehaviour {
 
         settingsRect.DOAnchorPos(Vector2.zero, animationTime);
         
-        // Closing always hides settings but leaves isSettings unchanged, so the next settings tap
-        // may publish false again.
+        // Closing always hides settings, so the next settings tap opens them again.
+        isSettings = false;
         MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_SETTINGS, false));
     }
 

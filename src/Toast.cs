@@ -57,8 +57,8 @@ public class Toast : MonoBehaviour
 
         toastText.text = text;
 
-        // Each notice starts its own timer. If a second toast arrives within 3 seconds, the first
-        // timer can hide it early.
+        // Each notice starts its own timer and stops the one before, so every text stays 3 seconds.
+        StopAllCoroutines();
         StartCoroutine(HideTextCoroutine());
     }
 

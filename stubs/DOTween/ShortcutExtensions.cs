@@ -121,6 +121,12 @@ namespace DG.Tweening
             return Make(target, () => target.text, v => target.text = v, endValue, duration, write);
         }
 
+        /// <summary>Stops every live tween on the target (completing it when complete is true); returns how many.</summary>
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return TweenManager.Kill(target, complete);
+        }
+
         private static Tweener Make<T>(UnityEngine.Object target, Func<T> getter, Action<T> setter, T endValue, float duration, Func<T, T, float, T> lerp)
         {
             return TweenManager.Add(new TweenerCore<T>(target, getter, setter, endValue, duration, lerp));

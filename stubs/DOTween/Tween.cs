@@ -216,6 +216,13 @@ namespace DG.Tweening
             return tween;
         }
 
+        internal static int Kill(UnityEngine.Object target, bool complete)
+        {
+            List<Tween> killed = tweens.FindAll(tween => tween.active && tween.target == target);
+            killed.ForEach(tween => tween.Finish(complete));
+            return killed.Count;
+        }
+
         private static void Update()
         {
             float deltaTime = Time.deltaTime;

@@ -195,6 +195,10 @@ namespace UnityEngine
         }
 
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(routine, gameObject, this);
+
+        public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutine(routine);
+
+        public void StopAllCoroutines() => PlayerLoop.StopCoroutines(null, this);
     }
 
     // The lifecycle messages, found by reflection on any access level and called with exceptions logged.

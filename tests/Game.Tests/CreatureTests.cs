@@ -41,7 +41,7 @@ public class CreatureTests
     [Fact]
     public void EvolvingLevelByLevelReachesEvolutionAndTheLastCreatureOpensMap()
     {
-        var play = new List<object> { "wait 1", 20, "wait 0.5", "show", 3, "click btnEvolution", "wait 1", "show" };
+        var play = new List<object> { "wait 1", 20, "wait 0.5", "show", 3, "click btnEvolution", "wait 1", "show", "click btnEvolution", "wait 0.1", "show" };
         for (int level = 2; level <= 6; level++)
         {
             play.AddRange(new object[] { 50, "wait 1", "click btnEvolution", "wait 1" });
@@ -52,10 +52,12 @@ public class CreatureTests
             string output = host.Run(Cmd(play.ToArray()));
             Assert.DoesNotContain("Exception", output);
             Assert.Contains("GameView/txtScore: TAP ME\nGameView/txtBoost: EVOLUTE IT\n", output);
-            // Taps while the evolve button waits change nothing; the press brings the worm at 25.
-            Assert.Contains("GameView/txtScore: 25\nGameView/txtBoost: 1X\n[GameView/btnEvolution] (off)\n", output);
+            // Taps while the evolve button waits change nothing; the press brings the worm at 25,
+            // and the button counts as a tap again.
+            Assert.Contains("GameView/txtScore: 25\nGameView/txtBoost: 1X\n[GameView/btnEvolution]\n", output);
+            Assert.Contains("GameView/txtScore: 24\n", output);
             string[] scenes = Regex.Matches(output, @"scene: (\w+)").Select(m => m.Groups[1].Value).ToArray();
-            Assert.Equal(new[] { "Creature", "Creature", "Evolution", "Creature", "Map" }, scenes);
+            Assert.Equal(new[] { "Creature", "Creature", "Creature", "Evolution", "Creature", "Map" }, scenes);
             Assert.Contains("scene: Creature\n[GameView/btnClickArea]\nGameView/txtScore: 50\n", output);
 
             Assert.Contains("scene: Map\n", host.Run("wait 1", "show", "quit"));
