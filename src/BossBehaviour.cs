@@ -47,7 +47,9 @@ public class BossBehaviour : MonoBehaviour
             FMODUnity.RuntimeManager.PlayOneShot("event:/SOUNDS/BOSS FIGHT/BOSS DEATH (2)", Vector3.zero);
         }
 
-        // The death animation plays at quarter speed, starting 0.75 seconds into the clip.
+        // The walk stops where it is, so its end does not bring back the fight clip. The death
+        // animation plays at quarter speed, starting 0.75 seconds into the clip.
+        transform.DOKill();
         animWarrior.timeScale = 0.25f;
         animWarrior.AnimationState.SetAnimation(0, stateDead, false).Time = 0.75f;
     }

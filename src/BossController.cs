@@ -110,7 +110,7 @@ public class BossController : MonoBehaviour
         {
             transform.GetChild(0).gameObject.SetActive(true);
             transform.GetChild(0).gameObject.GetComponent<Spine.Unity.SkeletonAnimation>().AnimationState.SetAnimation(0, "idle2_smoki_stars", true);
-        });
+        }).AddTo(this);
 
         levelPath = GameRoot.Instance.levelPath;
         currentMapWar = GameRoot.Instance.currentMapWar;

@@ -322,9 +322,13 @@ public class MapController : MonoBehaviour
         {
             var timeCurrent = GetLongTime();
 
-            // Milliseconds to whole seconds; a clock set back makes this negative and so lowers
-            // the population.
+            // Milliseconds to whole seconds; a clock set back counts as no time away.
             var timeInactive = (int)((timeCurrent - timePrevious) / 1000);
+
+            if (timeInactive < 0)
+            {
+                timeInactive = 0;
+            }
 
             if (timeInactive > 60 * 60 * 18)
             {
@@ -434,9 +438,7 @@ public class MapController : MonoBehaviour
 
                 var crown = false;
 
-                // The cast truncates each territory's pps before it is added, so a pps of 1.5 adds
-                // 1.
-                populationPerSecond += (long)specie.pps;
+                populationPerSecond += specie.pps;
 
                 conqueredIds.Add(specie.mapId);
 

@@ -198,14 +198,15 @@ public class MapView : MonoBehaviour
             if(mapId == btnMapArray[i].name)
             {
                 Image imgMap = btnMapArray[i].GetComponent<Image>();
+                // A new render stops the blinks of the one before.
+                imgMap.DOKill();
                 imgMap.color = BGColor.HexToColor(color);
                 // Expects the map button's first child to hold the icon Image.
                 btnMapArray[i].transform.GetChild(0).GetComponent<Image>().sprite = ResourceManager.Instance.GetSprite(mapIcon);
 
                 if(isInWar)
                 {
-                    // Loops forever; the tween is never killed here, so repeated calls stack
-                    // tweens on the same Image.
+                    // Loops until the next render of this map.
                     ButtonColorBlink(btnMapArray[i]);
                 }
 
@@ -279,8 +280,8 @@ public class MapView : MonoBehaviour
         panelPreviewSelf.SetActive(true);
         MessageBroker.Default.Publish(MessageBase.Create(this, 1013, true));
 
-        // Only the first child is removed, and the new instance arrives asynchronously, so two
-        // quick opens can leave two characters in the container.
+        // The new instance arrives asynchronously and replaces every character in the container,
+        // so two quick opens leave one.
         if(characterContainerSelf.childCount > 0)
         {
             Destroy(characterContainerSelf.GetChild(0).gameObject);
@@ -291,6 +292,10 @@ public class MapView : MonoBehaviour
                         if(x.asset)
                         {
                             GameObject characterObj = (x.asset as GameObject);
+                            foreach (Transform child in characterContainerSelf)
+                            {
+                                Destroy(child.gameObject);
+                            }
                             GameObject character = (GameObject)Instantiate(characterObj);
                             character.transform.SetParent(characterContainerSelf, false);
                         }

@@ -208,6 +208,7 @@ public class RagnarokController: MonoBehaviour
         // A horde already at zero, for example from offline damage, finishes the war at once and
         // never starts spawning.
         if (enemyPopulation <= 0) {
+            isWarFinished                   = true;
             ragnarokView.RenderBarBossHealth(1);
             StartCoroutine(FinishWar());
         } else {
@@ -402,7 +403,7 @@ public class RagnarokController: MonoBehaviour
                 Observable.Timer(TimeSpan.FromSeconds(boost.duration)).Subscribe(_ => {
                     warriorScale        = new Vector3(1f, 1f, 1f);
                     InitDamage();
-                });
+                }).AddTo(disposables);
 
                 Observable.Timer(TimeSpan.FromSeconds(boost.cooldown)).Subscribe(_ => {
                     ragnarokView.boostRage.interactable                 = true;
@@ -739,6 +740,9 @@ public class RagnarokController: MonoBehaviour
         if (enemyPopulation > 0) {
 
             enemyPopulation         -= (long)damagePerSecond;
+            if (enemyPopulation < 0) {
+                enemyPopulation     = 0;
+            }
             warriorPopulation       -= (long)ragnarokDamage;
 
             float valueBossBar      = (float)enemyPopulation / (float)mapSpecie.population;
@@ -812,10 +816,14 @@ public class RagnarokController: MonoBehaviour
 
         enemyObj                        = ResourceManager.Instance.GetPrefab(enemyChar.prefabProfil);
 
-        // Five warriors appear, one per frame, before the periodic spawner adds more.
+        // Five warriors appear, one per frame, before the periodic spawner adds more; like that
+        // spawner, they do not come to a war already won.
         for (int i = 0; i < 5; i++) {
             yield return new WaitForEndOfFrame();
-            SpawnWarriors();
+            if (enemyPopulation > 0) {
+                Vector2 warriorPos      = new Vector2(UnityEngine.Random.Range(-4.5f, -3.5f), UnityEngine.Random.Range(spawnMinY, spawnMaxY));
+                StartCoroutine(SpawnWarriorCoroutine(warriorObj, warriorPos, rotationWarrior, "warrior"));
+            }
         }
     }
 

@@ -374,7 +374,7 @@ public class WarController : MonoBehaviour
                 {
                     warriorScale = new Vector3(1, 1, 1);
                     InitDamage();
-                });
+                }).AddTo(disposables);
 
                 //cooldown
                 Observable.Timer(TimeSpan.FromSeconds(boostRageData.cooldown)).Subscribe(_ =>
@@ -771,6 +771,10 @@ public class WarController : MonoBehaviour
         if (enemyPopulation > 0)
         {
             enemyPopulation = enemyPopulation - (long)damagePerSecond;
+            if (enemyPopulation < 0)
+            {
+                enemyPopulation = 0;
+            }
             //show progress
             string barPopulation = enemyPopulation + "/" + mapSpecie.population;
             float barValue = (float)enemyPopulation / mapSpecie.population;
@@ -842,11 +846,16 @@ public class WarController : MonoBehaviour
 
         enemyObj = ResourceManager.Instance.GetPrefab(enemyChar.prefabProfil);
 
-        // Runs over five frames, one step per frame.
+        // Five warriors appear, one per frame, before the periodic spawner adds more; like that
+        // spawner, they do not come to a war already won.
         for(int i=0; i<5; i++)
         {
             yield return new WaitForEndOfFrame();
-            SpawnWarriors();
+            if (enemyPopulation > 0)
+            {
+                Vector2 warriorPos = new Vector2(UnityEngine.Random.Range(-4.5f, -3.5f), UnityEngine.Random.Range(spawnMinY, spawnMaxY));
+                StartCoroutine(SpawnWarriorCoroutine(warriorObj, warriorPos, rotationWarrior, "warrior"));
+            }
         }
     }
 

@@ -76,18 +76,6 @@ public class WarriorBehaviour: MonoBehaviour
 
         warriorState = WarriorState.STATE_IDLE;
         warriorRenderer = GetComponent<MeshRenderer>();
-
-        animWarrior.AnimationState.Complete += OnAnimationComplete;
-
-        // Logic runs once every 30 frames, about twice a second at 60 fps. This sets the pace of
-        // searching and of attacks.
-        Observable.EveryUpdate().SampleFrame(30, FrameCountType.Update)
-        .Subscribe(_ =>
-            {
-                WarriorLifeCycle();
-                CalculateLayer();                
-            })
-        .AddTo(disposables);
     }
 
     
@@ -113,10 +101,23 @@ public class WarriorBehaviour: MonoBehaviour
     }
 
     /// <summary>
-    /// OnEnable runs before Start, so the tick subscription added in Start joins this same set.
+    /// OnEnable runs before Start and again after each disable, so the tick and the animation
+    /// handler are made here with the message subscriptions; the first tick comes after Start.
     /// </summary>
     void OnEnable() {
         disposables = new CompositeDisposable();
+
+        animWarrior.AnimationState.Complete += OnAnimationComplete;
+
+        // Logic runs once every 30 frames, about twice a second at 60 fps. This sets the pace of
+        // searching and of attacks.
+        Observable.EveryUpdate().SampleFrame(30, FrameCountType.Update)
+        .Subscribe(_ =>
+            {
+                WarriorLifeCycle();
+                CalculateLayer();                
+            })
+        .AddTo(disposables);
 
         // MESSAGES
         // register to search opponent message: MSG_SEARCH_OPPONENT

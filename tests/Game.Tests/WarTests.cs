@@ -121,6 +121,15 @@ public class WarTests
             Assert.Equal("60", host.Saved("relics"));
             Assert.DoesNotContain("Exception", output);
         }
+        using (var host = new HostSession())
+        {
+            // A ragnarok already won when entered ends once: the next passive tick gives no second win.
+            host.WritePrefs(Prefs("\"relics\":10,\"mapSavespider\":1", "",
+                "\"PLAYER_PREFS_CURRENT_MAP_WAR\":\"ragnarok\",\"PLAYER_PREFS_ENEMY_POPULATION\":\"0\""));
+            string output = host.Run("wait 1.2", "click closeButton", "tap map6 650 500", "wait 4", "quit");
+            Assert.Single(Regex.Matches(output, "EVENT_WAR_END:ragnarok"));
+            Assert.Equal("60", host.Saved("relics"));
+        }
     }
 
     [Fact]
