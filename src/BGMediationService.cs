@@ -65,14 +65,14 @@ public class BGMediationService : MonoBehaviour {
 	void OnAdFinished(AdResult adResult) {
 		// Message 1008 is published only when a rewarded video closes after playing to the end.
 		if(adResult.Message == "CLOSE_FINISHED" && adResult.AdFormat == AdFormat.REWARDED_VIDEO) {
-			MessageBroker.Default.Publish(MessageBase.Create(this, 1008, null));
+			MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_ADS_START, null));
 		}
     }
 
 	void OnAdAvailable(Ad ad) {
 		if(ad.AdFormat == AdFormat.REWARDED_VIDEO) {
 			rewardedVideoAd = ad;
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1007, null));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_ADS_READY, null));
         }
 	}
 

@@ -123,7 +123,7 @@ public class FacebookManager : MonoBehaviour {
             string[] idSendTo = sendTo.Split(',');
 
             if(!string.IsNullOrEmpty(idSendTo[0])) {
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1031, idSendTo.Length));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_INVITE_FRIEND, idSendTo.Length));
             }
         }
     }

@@ -354,7 +354,7 @@ public class GameRoot : MonoBehaviour {
          // seconds. The cast to int drops the fraction.
          int warDuration = (int)(enemyPopulation / boostDamageValue);
          // 64800 seconds is 18 hours. Longer wars get no notification.
-         if (warDuration < 64800) {
+         if (warDuration < GameShareData.SECONDS_MAX_PASSIVE) {
             BGPlayServices.Instance.ScheduleLocalNotification("The war is over", warDuration);
          }
       }

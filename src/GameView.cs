@@ -119,8 +119,8 @@ public class GameView : MonoBehaviour
                 }
                 scoreTween.Kill();
                 rectScore.sizeDelta = new Vector2(344, 344);
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_CLICK_EVOLUTION));
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_RESET_SCORE));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_CLICK_EVOLUTION));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_RESET_SCORE));
 
                 // Disabled until the next creature is shown, so a double tap cannot evolve twice.
                 btnEvolution.interactable = false;
@@ -129,14 +129,14 @@ public class GameView : MonoBehaviour
             else
             {
                 AudioService.Instance.PlayClick();
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_CLICK_EVOLUTION));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_CLICK_EVOLUTION));
                 clickTime = 2f;
             }
         }
         else if (buttonId == btnReborn.GetInstanceID())
         {
             AudioService.Instance.PlayButton();
-            MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_CLICK_REBORN));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_CLICK_REBORN));
         }
         else if (buttonId == btnShare.GetInstanceID())
         {

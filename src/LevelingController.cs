@@ -125,40 +125,40 @@ public class LevelingController : MonoBehaviour
             CheckCoolDowns();
         }).AddTo(disposables);
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1032, "leveling health"));
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1037, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "leveling health"));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LOAD_SCREEN, false));
     }
 
     void OnEnable()
     {
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1003).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_CLICK_AREA).Subscribe(msg =>
         {
             OnMessage(msg);
         }).AddTo(disposables);
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1014).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_LEVELING_BOOST).Subscribe(msg =>
         {
             OnMessage(msg);
         }).AddTo(disposables);
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1008).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_ADS_START).Subscribe(msg =>
         {
             OnMessage(msg);
         }).AddTo(disposables);
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1020).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED).Subscribe(msg =>
         {
             OnMessage(msg);
         }).AddTo(disposables);
 
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1036).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_RATE_US_RATED).Subscribe(msg =>
         {
             OnMessage(msg);
         }).AddTo(disposables);
 
         // Prefabs are only requested asynchronously in OnLoad, so everything that reads them
         // through GetPrefab waits for message 1038 before running OnPostLoad.
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1038).Subscribe(msg =>
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_POST_LOAD).Subscribe(msg =>
        {
            OnPostLoad();
        }).AddTo(disposables);
@@ -182,7 +182,7 @@ public class LevelingController : MonoBehaviour
 
     public void OnMessage(MessageBase msg)
     {
-        if (msg.id == 1003)
+        if (msg.id == GameShareData.EVENT_CLICK_AREA)
         {
             Vector2 clickPostion = (Vector2)msg.data;
 
@@ -221,7 +221,7 @@ public class LevelingController : MonoBehaviour
                 }
             }
         }
-        else if (msg.id == 1008)
+        else if (msg.id == GameShareData.EVENT_ADS_START)
         {
             // The same reward message, 1008, serves two ad sources. An ad opened from the window
             // extends the leveling boost, and an ad offered by the drone fires both tap boosts at
@@ -295,7 +295,7 @@ public class LevelingController : MonoBehaviour
                 }).AddTo(disposables);
             }
         }
-        else if (msg.id == 1020)
+        else if (msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED)
         {
             // The drone bonus is between 0.5% and 3% of the current level threshold. For example,
             // 2% of a 500-point threshold adds 10.
@@ -328,7 +328,7 @@ public class LevelingController : MonoBehaviour
                 StartCoroutine(SpawnFoodHealth(clickPostion, amount));
             }
         }
-        else if (msg.id == 1014)
+        else if (msg.id == GameShareData.EVENT_LEVELING_BOOST)
         {
             string boostName = (string)msg.data;
             if (boostName == "boostHealth")
@@ -409,7 +409,7 @@ public class LevelingController : MonoBehaviour
 
             }
         }
-        else if (msg.id == 1036)
+        else if (msg.id == GameShareData.EVENT_RATE_US_RATED)
         {
             // Message 1036 starts both tap boosts without touching their cooldowns. The bars are
             // cleared at the end only if no manual cooldown is still running.
@@ -587,10 +587,10 @@ public class LevelingController : MonoBehaviour
                 // The prompt behind message 1025 is sent only when both stats reach 3 together and
                 // the rate flag in PlayerPrefs is still 0.
                 if (levelHealth == 3 && levelDamage == 3 && PlayerPrefs.GetInt("PLAYER_PREFS_RATE_US",0) == 0)
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1025, null));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_RATE_US, null));
                 if (levelHealth == 10 && levelDamage == 10)
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1032, "leveling navigation to upgrade"));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "leveling navigation to upgrade"));
                 }
                 BGGameAnalytics.Instance.LogLevelHealth(levelHealth);
                 levelingView.RenderLevelUpText("Health");
@@ -650,9 +650,9 @@ public class LevelingController : MonoBehaviour
                     RuntimeManager.PlayOneShot("event:/SOUNDS/OTHER/UPGRADE 2", Vector3.zero);
                 }
                 if (levelHealth == 3 && levelDamage == 3 && PlayerPrefs.GetInt("PLAYER_PREFS_RATE_US", 0) == 0)
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1025, null));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_RATE_US, null));
                 if (levelHealth == 10 && levelDamage == 10)
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1032, "leveling navigation to upgrade"));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "leveling navigation to upgrade"));
                 BGGameAnalytics.Instance.LogLevelDamage(levelDamage);
                 levelingView.RenderLevelUpText("Damage");
                 Background sceneBackground = XmlManager.Instance.GetBackground(levelHealth, levelDamage);
@@ -829,9 +829,9 @@ public class LevelingController : MonoBehaviour
             int secInBg = (int)((actualTime - pastTime) / 1000);
             // Offline credit is capped at 18 hours, which is 64800 seconds. Being away for two
             // days counts the same as being away for 18 hours.
-            if (secInBg > 18 * 3600)
+            if (secInBg > GameShareData.SECONDS_MAX_PASSIVE)
             {
-                secInBg = 18 * 3600;
+                secInBg = GameShareData.SECONDS_MAX_PASSIVE;
             }
             // Each cooldown loses the seconds spent away and is floored at 0, so it never goes
             // negative.
@@ -921,14 +921,14 @@ public class LevelingController : MonoBehaviour
         {
             if (droneSequence[currentNumberForDrone] == 0)
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1024, null));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE, null));
                 currentNumberForDrone++;
             }
             else
             {
                 if (BGMediationService.Instance.IsAvailable())
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a boost!"));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a boost!"));
                     currentNumberForDrone++;
                 }
                 else
@@ -940,7 +940,7 @@ public class LevelingController : MonoBehaviour
         else
         {
             currentNumberForDrone = 0;
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1024, null));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE, null));
         }
     }
 }

@@ -126,11 +126,11 @@ public class LevelingView : MonoBehaviour
         // that was pressed.
         if (buttonId == boostHealth.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1014, "boostHealth"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LEVELING_BOOST, "boostHealth"));
         }
         else if (buttonId == boostHealthAuto.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1014, "boostHealthAuto"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LEVELING_BOOST, "boostHealthAuto"));
         }
         else if (buttonId == boostAd.GetInstanceID())
         {
@@ -149,20 +149,20 @@ public class LevelingView : MonoBehaviour
 
             // Message 1013 with true is sent when the window opens, and each way of closing the
             // window sends false.
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1013, true));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
         }
         else if (buttonId == boostDamage.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1014, "boostDamage"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LEVELING_BOOST, "boostDamage"));
         }
         else if (buttonId == boostDamageAuto.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1014, "boostDamageAuto"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LEVELING_BOOST, "boostDamageAuto"));
         }
         //yes
         else if (buttonId == watchButton.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1013, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             window.SetActive(false);
 
             if (BGMediationService.Instance.IsAvailable())
@@ -176,17 +176,17 @@ public class LevelingView : MonoBehaviour
             {
                 // If no ad is available, the window still closes and the player gets a message
                 // instead.
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1010, "Ooops! Your ad is not ready yet."));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOAST, "Ooops! Your ad is not ready yet."));
             }
         }
         else if (buttonId == closeButton.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1013, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             window.SetActive(false);
         }
         else if (buttonId == closeButton2.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1013, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             window.SetActive(false);
         }
     }

@@ -330,9 +330,9 @@ public class MapController : MonoBehaviour
                 timeInactive = 0;
             }
 
-            if (timeInactive > 60 * 60 * 18)
+            if (timeInactive > GameShareData.SECONDS_MAX_PASSIVE)
             {
-                timeInactive = 60 * 60 * 18;
+                timeInactive = GameShareData.SECONDS_MAX_PASSIVE;
             }
 
             populationIncrease = (long)(timeInactive * populationPerSecond);

@@ -103,7 +103,7 @@ public class MapView : MonoBehaviour
         }
         else if(buttonId == btnAttack.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1017, null));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_MAP_ATTACK, null));
         }
         else if(buttonId == boostMapPopulation.GetInstanceID())
         {
@@ -119,25 +119,25 @@ public class MapView : MonoBehaviour
             }
             else
             {
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1010, "Ooops! Your ad is not ready yet."));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOAST, "Ooops! Your ad is not ready yet."));
             }
             // The ad window closes and the 1013 false message goes out whether or not an ad was
             // shown.
             windowWatchAd.SetActive(false);
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1013, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             
             GameRoot.Instance.windowIsActive = false;
         }
         else if(buttonId == closeButton.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1013, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             
             GameRoot.Instance.windowIsActive = false;
             windowWatchAd.SetActive(false);
         }
         else if(buttonId == closeButton2.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1013, false));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
             
             GameRoot.Instance.windowIsActive = false;
             windowWatchAd.SetActive(false);
@@ -152,14 +152,14 @@ public class MapView : MonoBehaviour
             {
                 if(buttonId == btnMapArray[i].GetInstanceID())
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1016, btnMapArray[i].name));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_MAP_CLICK, btnMapArray[i].name));
                 }
             }
             for (int i = 0; i < btnScrollItemList.Count; i++)
             {
                 if(buttonId == btnScrollItemList[i].GetInstanceID())
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1016, btnScrollItemList[i].name));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_MAP_CLICK, btnScrollItemList[i].name));
                 }
             }
         }
@@ -228,7 +228,7 @@ public class MapView : MonoBehaviour
         GameRoot.Instance.windowIsActive = true;
         panelPreview.SetActive(true);
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1013, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
 
         // A null result here would throw before the load starts, so the id must resolve.
         Character mapCharacter = XmlManager.Instance.GetCharacterById(mapSpecie.characterId);
@@ -271,14 +271,14 @@ public class MapView : MonoBehaviour
         GameRoot.Instance.windowIsActive = false;
         panelPreview.SetActive(false);
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1013, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
     }
 
     public void ShowPanelPreviewSelf(Character mapCharacter)
     {
         GameRoot.Instance.windowIsActive = true;
         panelPreviewSelf.SetActive(true);
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1013, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
 
         // The new instance arrives asynchronously and replaces every character in the container,
         // so two quick opens leave one.
@@ -306,7 +306,7 @@ public class MapView : MonoBehaviour
     {
         GameRoot.Instance.windowIsActive = false;
         panelPreviewSelf.SetActive(false);
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1013, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
     }
 
     /// <summary>
@@ -393,7 +393,7 @@ public class MapView : MonoBehaviour
     /// </summary>
     public void WelcomePanelShow(Character characterData, float population)
     {
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1013, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
 
         windowWatchAd.SetActive(true);
         imgIdleIcon.sprite = ResourceManager.Instance.GetSprite(characterData.preview);

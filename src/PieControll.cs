@@ -87,7 +87,7 @@ public class PieControll : MonoBehaviour {
         // A BONUSEND message force-closes the ring; the subscription ends when this component is
         // disabled, and each enable makes it again.
         disposable = new CompositeDisposable();
-        MessageBroker.Default.Receive<MessageBase> ().Where (msg => msg.id == (int)GameShareData.EVENT_PIE_CONTROLL_HIDE).Subscribe (msg => {
+        MessageBroker.Default.Receive<MessageBase> ().Where (msg => msg.id == GameShareData.EVENT_PIE_CONTROLL_HIDE).Subscribe (msg => {
             isActive = false;
             Hide();
         }).AddTo (disposable);
@@ -127,7 +127,7 @@ public class PieControll : MonoBehaviour {
                 if (count >= 2) {
                     GameRoot.Instance.SwitchScene("Leveling");
                 } else {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_TOAST, "Not now!"));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOAST, "Not now!"));
                 }
             } else {
                 GameRoot.Instance.SwitchScene("Creature");
@@ -147,7 +147,7 @@ public class PieControll : MonoBehaviour {
             if (GameRoot.Instance.level > XmlManager.Instance.GetLevelCount()) {
                 GameRoot.Instance.SwitchScene("Map");
             } else {
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_TOAST, "You must evolve first!"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TOAST, "You must evolve first!"));
             }
             
             isActive = false;
@@ -157,18 +157,18 @@ public class PieControll : MonoBehaviour {
             // Settings toggles its own flag without closing the ring.
             if (!isSettings) {
                 isSettings = true;
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_SETTINGS, true));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_SETTINGS, true));
             } else {
                 isSettings = false;
-                MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_SETTINGS, false));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_SETTINGS, false));
             }
         }
     }
 
     private void Show () {
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_BLUR, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_MAP_PREVIEW, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_MAP_PREVIEW, true));
 
         // Objects are enabled by PieSetActive before this, so the scale-from-zero tween is visible
         // from its first frame.
@@ -192,9 +192,9 @@ public class PieControll : MonoBehaviour {
     }
 
     private void Hide () {
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_BLUR, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, false));
 
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_MAP_PREVIEW, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_MAP_PREVIEW, false));
 
         backgroundRect.DOScale(Vector3.zero, animationTime).ChangeStartValue(Vector3.one);
 
@@ -222,7 +222,7 @@ public class PieControll : MonoBehaviour {
         
         // Closing always hides settings, so the next settings tap opens them again.
         isSettings = false;
-        MessageBroker.Default.Publish(MessageBase.Create(this, (int)GameShareData.EVENT_SETTINGS, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_SETTINGS, false));
     }
 
     private void PieSetActive () {

@@ -221,7 +221,7 @@ public class RagnarokController: MonoBehaviour
         timeValue                       = 1f;
 
         // game-analytics
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1032, "war population"));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "war population"));
 
         // init UI
         string enemyText                = (int)enemyPopulation + "/" + mapSpecie.population;
@@ -248,33 +248,33 @@ public class RagnarokController: MonoBehaviour
         ragnarokView.RenderImages(heroChar, enemyChar);
 
         // set view load to false
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1037, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LOAD_SCREEN, false));
     }
 
     private void OnEnable() {
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == 1003)
+            .Where(msg => msg.id == GameShareData.EVENT_CLICK_AREA)
             .Subscribe(msg => { OnMessage(msg); })
             .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == 1019)
+            .Where(msg => msg.id == GameShareData.EVENT_WAR_BOOST)
             .Subscribe(msg => { OnMessage(msg); })
             .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == 1008)
+            .Where(msg => msg.id == GameShareData.EVENT_ADS_START)
             .Subscribe(msg => { OnMessage(msg); })
             .AddTo(disposables);
 
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == 1020)
+            .Where(msg => msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED)
             .Subscribe(msg => { OnMessage(msg); })
             .AddTo(disposables);
 
         // load and return
         MessageBroker.Default.Receive<MessageBase>()
-            .Where(msg => msg.id == 1038)
+            .Where(msg => msg.id == GameShareData.EVENT_POST_LOAD)
             .Subscribe(msg => { OnPostLoad(); })
             .AddTo(disposables);
     }
@@ -299,7 +299,7 @@ public class RagnarokController: MonoBehaviour
     }
 
     public void OnMessage(MessageBase msg) {
-        if (msg.id == 1003) {
+        if (msg.id == GameShareData.EVENT_CLICK_AREA) {
 
             // A tap at zero population finishes the war once. isWarFinished blocks a second
             // FinishWar from taps or passive ticks.
@@ -327,7 +327,7 @@ public class RagnarokController: MonoBehaviour
 
                     StartCoroutine(FinishWar());
             }
-        } else if (msg.id == 1019) {
+        } else if (msg.id == GameShareData.EVENT_WAR_BOOST) {
 
             // boost used for click
             string id                       = (string)msg.data;
@@ -382,7 +382,7 @@ public class RagnarokController: MonoBehaviour
 
                 // Republished as a 1019 with "scale", which matches none of the boost ids handled
                 // here.
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "scale"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "scale"));
 
                 Boost boost             = XmlManager.Instance.GetBoost("boostRage", levelBoostRage);
 
@@ -464,10 +464,9 @@ public class RagnarokController: MonoBehaviour
                 ragnarokView.boostWave.interactable                     = false;
                 ragnarokView.BoostWave(boost.duration);
             }
-        } else if (msg.id == 1020) {
-            // A drone boost is picked again at random here and may differ from the one shown in
-            // the drone's message. The 1020 path grants half strength: half the duration and half
-            // the population fraction.
+        } else if (msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED) {
+            // The free drone offers no boost, so one is picked at random here. The 1020 path
+            // grants half strength: half the duration and half the population fraction.
             droneBoostId                    = availableBoosts[UnityEngine.Random.Range(0, availableBoosts.Count)];
             
             // auto boost
@@ -520,7 +519,7 @@ public class RagnarokController: MonoBehaviour
                     FMODUnity.RuntimeManager.PlayOneShot("event:/SOUNDS/OTHER/BATTLE SKILL BIG SCALE", new Vector3(0, 0, 0));
                 }
 
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "scale"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "scale"));
 
                 Boost boost                                 = XmlManager.Instance.GetBoost("boostRage", levelBoostRage);
 
@@ -569,7 +568,7 @@ public class RagnarokController: MonoBehaviour
                 }
                 StartCoroutine(WaveStrike());
             }
-        } else if (msg.id == 1008) {
+        } else if (msg.id == GameShareData.EVENT_ADS_START) {
             // 1008 reuses the last droneBoostId chosen by LaunchDrone or 1020 and grants the boost
             // at full duration and value.
             if (droneBoostId == "boostClickAuto") {
@@ -619,7 +618,7 @@ public class RagnarokController: MonoBehaviour
                     FMODUnity.RuntimeManager.PlayOneShot("event:/SOUNDS/OTHER/BATTLE SKILL BIG SCALE", new Vector3(0, 0, 0));
                 }
 
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "scale"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "scale"));
 
                 Boost boost                                 = XmlManager.Instance.GetBoost("boostRage", levelBoostRage);
 
@@ -710,11 +709,11 @@ public class RagnarokController: MonoBehaviour
             
 
             // update enemy population, maximum cost of time is 18h
-            if (subTimeSeconds > 64800) {
+            if (subTimeSeconds > GameShareData.SECONDS_MAX_PASSIVE) {
                 // Offline damage applies only to a horde already below its full map population. A
                 // war that has never been hit takes no idle losses.
                 if (enemyPopulation < mapSpecie.population) {
-                    enemyPopulation     -= (long)(64800f * damagePerSecond);
+                    enemyPopulation     -= (long)(GameShareData.SECONDS_MAX_PASSIVE * damagePerSecond);
                 }
             } else {
                 if (enemyPopulation < mapSpecie.population) {
@@ -937,7 +936,7 @@ public class RagnarokController: MonoBehaviour
             meteor.transform.GetComponent<Spine.Unity.SkeletonAnimation>()
                         .AnimationState.SetAnimation(0, "meteoboost_smoke", false);
 
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1021, null));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_METEOR_STRIKE, null));
         });
         Destroy(meteor, 2f);
 
@@ -957,7 +956,7 @@ public class RagnarokController: MonoBehaviour
 
         // The wave stays active for 0.8 s, then 1022 is published and the wave is hidden.
         yield return new WaitForSeconds(0.8f);
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1022, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAVE, null));
         wave.SetActive(false);
     }
 
@@ -998,7 +997,7 @@ public class RagnarokController: MonoBehaviour
             if (currentNumberForDrone < droneSequence.Length) {
 
                 if (droneSequence[currentNumberForDrone] == 0) {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1024, null));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE, null));
                     currentNumberForDrone++;
 
                 } else if (BGMediationService.Instance.IsAvailable()) {
@@ -1006,19 +1005,19 @@ public class RagnarokController: MonoBehaviour
                     droneBoostId                    = availableBoosts[UnityEngine.Random.Range(0, availableBoosts.Count)];
 
                     if (droneBoostId == "boostClickAuto") {
-                        MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a auto-click boost!"));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a auto-click boost!"));
                     }
 
                     if (droneBoostId == "boostRage") {
-                        MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a rage boost!"));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a rage boost!"));
                     }
 
                     if (droneBoostId == "boostMeteor") {
-                        MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a meteor boost!"));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a meteor boost!"));
                     }
 
                     if (droneBoostId == "boostWave") {
-                        MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a wave boost!"));
+                        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a wave boost!"));
                     }
 
                     currentNumberForDrone++;
@@ -1027,13 +1026,13 @@ public class RagnarokController: MonoBehaviour
                 }
             } else {
                 currentNumberForDrone           = 0;
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1024, null));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE, null));
             }
         }
     }
 
     IEnumerator FinishWar() {
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1026, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_KILL_EVERYONE, null));
 
         // clear enemies
         foreach (Transform warrior in warriorContainer) {

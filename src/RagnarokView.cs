@@ -60,19 +60,19 @@ public class RagnarokView : MonoBehaviour
         {
             // All four boosts share message type 1019 and differ only in the string payload, which
             // listeners must match exactly.
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "boostClickAuto"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "boostClickAuto"));
         }
         else if (buttonId == this.boostRage.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "boostRage"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "boostRage"));
         }
         else if (buttonId == this.boostWave.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "boostWave"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "boostWave"));
         }
         else if (buttonId == this.boostMeteor.GetInstanceID())
         {
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "boostMeteor"));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "boostMeteor"));
         }
         else if (buttonId == this.btnAttack.GetInstanceID())
         {
@@ -152,7 +152,7 @@ public class RagnarokView : MonoBehaviour
         // listeners see the panel as open right away.
         GameRoot.Instance.windowIsActive = true;
         this.crownWindow.SetActive(true);
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1013, true));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));
 
         StartCoroutine(RefreshCharacterCoroutine(prefabUI));
 

@@ -44,10 +44,10 @@ public class ResourceManager : MonoBehaviour {
 
         // Count is polled every frame. When sprites plus prefabs reach loadCount (3 + 2 = 5) and
         // the changed dictionary is non-empty, 1038 fires once, until a new load clears isLoaded.
-        spritesDict.ObserveEveryValueChanged(xs => xs.Count).Subscribe(x => { if((x + prefabsDict.Count == loadCount) & x != 0 && !isLoaded) {isLoaded = true; MessageBroker.Default.Publish(MessageBase.Create(this, 1038, null));}}).AddTo(disposables);
-        prefabsDict.ObserveEveryValueChanged(xs => xs.Count).Subscribe(x => { if((x + spritesDict.Count == loadCount) & x != 0 && !isLoaded) {isLoaded = true; MessageBroker.Default.Publish(MessageBase.Create(this, 1038, null));}}).AddTo(disposables);
+        spritesDict.ObserveEveryValueChanged(xs => xs.Count).Subscribe(x => { if((x + prefabsDict.Count == loadCount) & x != 0 && !isLoaded) {isLoaded = true; MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_POST_LOAD, null));}}).AddTo(disposables);
+        prefabsDict.ObserveEveryValueChanged(xs => xs.Count).Subscribe(x => { if((x + spritesDict.Count == loadCount) & x != 0 && !isLoaded) {isLoaded = true; MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_POST_LOAD, null));}}).AddTo(disposables);
         // A last load that fails or finds its name stored changes no count, only loadCount.
-        this.ObserveEveryValueChanged(xs => xs.loadCount).Subscribe(x => { if((spritesDict.Count + prefabsDict.Count == x) & x != 0 && !isLoaded) {isLoaded = true; MessageBroker.Default.Publish(MessageBase.Create(this, 1038, null));}}).AddTo(disposables);
+        this.ObserveEveryValueChanged(xs => xs.loadCount).Subscribe(x => { if((spritesDict.Count + prefabsDict.Count == x) & x != 0 && !isLoaded) {isLoaded = true; MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_POST_LOAD, null));}}).AddTo(disposables);
     }
 
     void OnDisable() {

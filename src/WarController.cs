@@ -195,7 +195,7 @@ public class WarController : MonoBehaviour
 
         //render data
         timeValue = 1.0f;
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1032, "war population"));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "war population"));
         // The bar shows remaining over total, e.g. 3000 of 10000 left gives "3000/10000" and a
         // fill of 0.3.
         string barPopulation = (int)enemyPopulation + "/" + mapSpecie.population;
@@ -219,7 +219,7 @@ public class WarController : MonoBehaviour
         warView.RenderEnemyPreview(enemyPreview);
 
         //turn off blocker
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1037, false));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_LOAD_SCREEN, false));
     }
 
     /// <summary>
@@ -228,11 +228,11 @@ public class WarController : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1003).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1019).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1008).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1020).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
-        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == 1038).Subscribe(msg => OnPostLoad()).AddTo(disposables);
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_CLICK_AREA).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_WAR_BOOST).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_ADS_START).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED).Subscribe(msg => OnMessage(msg)).AddTo(disposables);
+        MessageBroker.Default.Receive<MessageBase>().Where(msg => msg.id == GameShareData.EVENT_POST_LOAD).Subscribe(msg => OnPostLoad()).AddTo(disposables);
     }
 
     /// <summary>
@@ -263,7 +263,7 @@ public class WarController : MonoBehaviour
     public void OnMessage(MessageBase msg)
     {
         //passive damage
-        if (msg.id == 1003)
+        if (msg.id == GameShareData.EVENT_CLICK_AREA)
         {
             // A tap removes one second's worth of passive damage; the count is clamped at zero so
             // the bar never shows a negative number.
@@ -295,7 +295,7 @@ public class WarController : MonoBehaviour
             }
         }
         //clicked a boost
-        else if (msg.id == 1019)
+        else if (msg.id == GameShareData.EVENT_WAR_BOOST)
         {
             string boostType = (string)msg.data;
             //auto click boost
@@ -352,7 +352,7 @@ public class WarController : MonoBehaviour
                 BGGameAnalytics.Instance.LogBoostClick("boostRage");
 
                 //publish war character
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "scale"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "scale"));
 
                 Boost boostRageData = XmlManager.Instance.GetBoost("boostRage", levelBoostRage);
 
@@ -437,8 +437,8 @@ public class WarController : MonoBehaviour
             }
 
         }
-        //user watched a drone boost
-        else if (msg.id == 1020)
+        //user tapped the free drone
+        else if (msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED)
         {
             // The drone boost is picked at random here again, so it can differ from the one named
             // in the ad offer that LaunchDrone showed.
@@ -499,7 +499,7 @@ public class WarController : MonoBehaviour
                 }
 
                 //publish war character
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "scale"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "scale"));
 
                 Boost boostRageData = XmlManager.Instance.GetBoost("boostRage", levelBoostRage);
 
@@ -564,8 +564,8 @@ public class WarController : MonoBehaviour
                 StartCoroutine(WaveStrike());
             }
         }
-        //a boost has expired
-        else if (msg.id == 1008)
+        //user watched the drone ad
+        else if (msg.id == GameShareData.EVENT_ADS_START)
         {
             //auto click boost
             if (droneBoostId == "boostClickAuto")
@@ -620,7 +620,7 @@ public class WarController : MonoBehaviour
                 }
 
                 //publish war character
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1019, "scale"));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAR_BOOST, "scale"));
 
                 Boost boostRageData = XmlManager.Instance.GetBoost("boostRage", levelBoostRage);
 
@@ -738,13 +738,13 @@ public class WarController : MonoBehaviour
             }
 
             //cap for resources
-            if (secondsPassed > 64800)
+            if (secondsPassed > GameShareData.SECONDS_MAX_PASSIVE)
             {
                 // Offline damage is applied only once the war has begun, that is when population
                 // is below the map total.
                 if (enemyPopulation < mapSpecie.population)
                 {
-                    enemyPopulation = enemyPopulation - (long)(64800f * damagePerSecond);
+                    enemyPopulation = enemyPopulation - (long)(GameShareData.SECONDS_MAX_PASSIVE * damagePerSecond);
                 }
             }
             else
@@ -973,7 +973,7 @@ public class WarController : MonoBehaviour
         meteor.transform.DOMove(new Vector3(0.4f, -0.5f, 0), 0.5f).OnComplete(() =>
         {
             meteor.GetComponent<Spine.Unity.SkeletonAnimation>().AnimationState.SetAnimation(0, "meteoboost_smoke", false);
-            MessageBroker.Default.Publish(MessageBase.Create(this, 1021, null));
+            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_METEOR_STRIKE, null));
         });
 
         Destroy(meteor, 2);
@@ -993,7 +993,7 @@ public class WarController : MonoBehaviour
         // Message 1022 is sent 0.8 seconds into the wave animation, and the wave object is hidden
         // at the same time.
         yield return new WaitForSeconds(0.8f);
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1022, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_WAVE, null));
         wave.SetActive(false);
     }
 
@@ -1039,7 +1039,7 @@ public class WarController : MonoBehaviour
             {
                 if (droneSequence[currentNumberForDrone] == 0)
                 {
-                    MessageBroker.Default.Publish(MessageBase.Create(this, 1024, null));
+                    MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE, null));
                     currentNumberForDrone++;
                 }
                 else
@@ -1051,19 +1051,19 @@ public class WarController : MonoBehaviour
 
                         if (droneBoostId == "boostClickAuto")
                         {
-                            MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a auto-click boost!"));
+                            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a auto-click boost!"));
                         }
                         if (droneBoostId == "boostRage")
                         {
-                            MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a rage boost!"));
+                            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a rage boost!"));
                         }
                         if (droneBoostId == "boostMeteor")
                         {
-                            MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a meteor boost!"));
+                            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a meteor boost!"));
                         }
                         if (droneBoostId == "boostWave")
                         {
-                            MessageBroker.Default.Publish(MessageBase.Create(this, 1023, "Watch the ad to get a wave boost!"));
+                            MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_AD, "Watch the ad to get a wave boost!"));
                         }
 
                         currentNumberForDrone++;
@@ -1078,7 +1078,7 @@ public class WarController : MonoBehaviour
             else
             {
                 currentNumberForDrone = 0;
-                MessageBroker.Default.Publish(MessageBase.Create(this, 1024, null));
+                MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DRONE_LAUNCH_FREE, null));
             }
         }
     }
@@ -1094,8 +1094,8 @@ public class WarController : MonoBehaviour
 
         AudioService.Instance.FadeOutSFX();
         yield return new WaitForEndOfFrame();
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1030, null));
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1026, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_GREEN_SMOKE, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_KILL_EVERYONE, null));
 
         //destroy all prefabs
         foreach (Transform warrior in warriorContainer)
@@ -1112,7 +1112,7 @@ public class WarController : MonoBehaviour
         }
 
         //render canvas
-        MessageBroker.Default.Publish(MessageBase.Create(this, 1033, null));
+        MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_DISABLE_DRONE, null));
         warCanvas.SetActive(false);
         warView.RenderBossFight();
 
