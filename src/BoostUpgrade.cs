@@ -5,7 +5,7 @@ using UniRx;
 using UnityEngine.UI;
 
 /// <summary>
-/// Slide-in boost shop panel: routes every button through OnClick, publishes purchase and relic
+/// Slide-in boost shop panel: routes every button through OnClick, publishes purchase and window
 /// messages, and keeps relic counts and boost costs on screen by polling.
 /// </summary>
 public class BoostUpgrade : MonoBehaviour
@@ -170,7 +170,7 @@ public class BoostUpgrade : MonoBehaviour
             else
             {
                 isActive = true;
-                // The shop is refreshed before the panel slides in, so it opens with current data.
+                // The pie menu is hidden before the panel slides in.
                 MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_PIE_CONTROLL_HIDE));
                 Show();
             }
@@ -212,7 +212,7 @@ public class BoostUpgrade : MonoBehaviour
         }
         else if (buttonId == btnRelics.GetInstanceID())
         {
-            // Opening the invite window also refreshes the shop and raises ADD_RELICS with true;
+            // Opening the invite window also hides the pie menu and sends EVENT_BLUR with true;
             // every way of closing it sends false.
             MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_PIE_CONTROLL_HIDE));
             MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Runs one boss fight: the player deals damage per DAMAGE_PLAYER message, the boss deals
+/// Runs one boss fight: the player deals damage per EVENT_CLICK_AREA message, the boss deals
 /// bossDamage every damagePeriod seconds, and the first side whose health reaches zero or below
 /// ends the fight.
 /// </summary>
@@ -137,7 +137,7 @@ public class BossController : MonoBehaviour
         bossCurrentHealth = bossHealth;
 
         // Starts async loads of the preview sprite and UI prefab; the fight itself begins only
-        // when POST_LOAD arrives.
+        // when EVENT_POST_LOAD arrives.
         OnLoad();
     }
 

@@ -45,7 +45,7 @@ public class BossView : MonoBehaviour
 
     public void ShowPanelPreview(GameObject prefabUI)
     {
-        // Flags a window as open and publishes LEVEL_UP_DELAY before showing the victory panel.
+        // Flags a window as open and publishes EVENT_BLUR before showing the victory panel.
         GameRoot.Instance.windowIsActive = true;
         crownWindow.SetActive(true);
         MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_BLUR, true));

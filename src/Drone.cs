@@ -14,7 +14,7 @@ public class Drone : MonoBehaviour
     public Text txtOffer;
 
     /// <summary>
-    /// One of the GameShareData DRONE_TYPE values, set by the last launch.
+    /// One of the GameShareData DRONE_TYPE_* values, set by the last launch.
     /// </summary>
     private string droneType;
 

@@ -109,7 +109,7 @@ public class GameView : MonoBehaviour
         {
             // The evolve button has two roles: once RenderEvolution has set isEvolution it
             // triggers the transmute and score reset, otherwise it counts as a tap through
-            // CLICK_EVOLUTION.
+            // EVENT_CLICK_EVOLUTION.
             if (isEvolution)
             {
                 isEvolution = false;

@@ -66,7 +66,7 @@ public class MapController : MonoBehaviour
 
     /// <summary>
     /// Requests every sprite the map will need; completion is signalled by the
-    /// LOAD_TEXTURE_COMPLITE message that OnEnable routes to OnPostLoad.
+    /// EVENT_POST_LOAD message that OnEnable routes to OnPostLoad.
     /// </summary>
     void OnLoad()
     {

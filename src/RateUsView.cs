@@ -215,12 +215,12 @@ public class RateUsView : MonoBehaviour
             // can open while the panel is still showing.
             if (GameRoot.Instance.GetCurrentSceneName() == "Creature")
             {
-                // Open Select Creature Window
+                // The Creature scene grants the ad boost
                 MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_RATE_US_RATED));
             }
             else if (GameRoot.Instance.GetCurrentSceneName() == "Leveling")
             {
-                // Open Crystal Window
+                // The Leveling scene starts both tap boosts
                 MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_RATE_US_RATED));
             }
         }
@@ -261,7 +261,7 @@ public class RateUsView : MonoBehaviour
     // Close The Window
     private void Hide()
     {
-        // Also runs on closeAllWindow and at Start, so it clears windowIsActive even if another
+        // Also runs on EVENT_CLOSE_WINDOWS and at Start, so it clears windowIsActive even if another
         // window set it.
         GameRoot.Instance.windowIsActive = false;
         panelRateUs.SetActive(false);

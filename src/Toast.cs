@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using UniRx;
 
 /// <summary>
-/// Shows a text notice for 3 seconds each time a showToast message arrives.
+/// Shows a text notice for 3 seconds each time an EVENT_TOAST message arrives.
 /// </summary>
 public class Toast : MonoBehaviour
 {

@@ -257,8 +257,8 @@ public class WarController : MonoBehaviour
 
     #region Messages
     /// <summary>
-    /// 1003 is a tap, 1019 a boost button, 1020 a watched drone ad, and 1008 the expiry that grants
-    /// the drone boost at full strength.
+    /// 1003 is a tap, 1019 a boost button, 1020 a tap on the free drone, and 1008 a watched drone ad
+    /// that grants the offered boost at full strength.
     /// </summary>
     public void OnMessage(MessageBase msg)
     {
@@ -440,8 +440,7 @@ public class WarController : MonoBehaviour
         //user tapped the free drone
         else if (msg.id == GameShareData.EVENT_FREE_DRONE_CLICKED)
         {
-            // The drone boost is picked at random here again, so it can differ from the one named
-            // in the ad offer that LaunchDrone showed.
+            // The free drone offers no boost, so one is picked at random here.
             droneBoostId = availableBoosts[UnityEngine.Random.Range(0, availableBoosts.Count)];
 
             //auto click boost

@@ -8,7 +8,7 @@ using System;
 
 /// <summary>
 /// Battle screen view. It draws the enemy bar and preview, boost fills and cooldown counters, and
-/// runs the boss and final-battle intros. Boost clicks go out as MSG_GAMEPLAY_BOOST_SET messages
+/// runs the boss and final-battle intros. Boost clicks go out as EVENT_WAR_BOOST messages
 /// carrying the boost name.
 /// </summary>
 public class WarView : MonoBehaviour

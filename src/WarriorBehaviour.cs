@@ -120,19 +120,19 @@ public class WarriorBehaviour: MonoBehaviour
         .AddTo(disposables);
 
         // MESSAGES
-        // register to search opponent message: MSG_SEARCH_OPPONENT
+        // register to search opponent message: EVENT_WAR_FIND
         MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_WAR_FIND)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
-        // register to boost set message: MSG_GAMEPLAY_BOOST_SET
+        // register to boost set message: EVENT_WAR_BOOST
         MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_WAR_BOOST)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
-        // register to win fight message: MSG_GAMEPLAY_WIN_FIGHT
+        // register to meteor strike message: EVENT_METEOR_STRIKE
         MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_METEOR_STRIKE)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
-        // register to opponent dead message: MSG_GAMEPLAY_DEAD_OPPONENT
+        // register to wave message: EVENT_WAVE
         MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_WAVE)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
-        // register to demo dead enemy message: MSG_DEMO_DEAD_ENEMY
+        // register to kill everyone message: EVENT_KILL_EVERYONE
         MessageBroker.Default.Receive<MessageBase>().Where((msg) => msg.id == GameShareData.EVENT_KILL_EVERYONE)
             .Subscribe((msg) => OnMessage(msg)).AddTo(disposables);
     }
