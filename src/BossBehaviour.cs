@@ -8,7 +8,7 @@ public class BossBehaviour : MonoBehaviour
     /// <summary>
     /// Spine skeleton that plays the walk, fight, idle and death animations.
     /// </summary>
-    private SkeletonAnimation animWarrior;
+    private SkeletonAnimation animBoss;
 
     private const string stateIdle = "idle";
     private const string stateWalk = "walk_fight";
@@ -21,23 +21,23 @@ public class BossBehaviour : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        animWarrior = GetComponent<SkeletonAnimation>();
-        animWarrior.AnimationState.SetAnimation(0, stateWalk, true);
+        animBoss = GetComponent<SkeletonAnimation>();
+        animBoss.AnimationState.SetAnimation(0, stateWalk, true);
 
         // Draws the boss above renderers with a lower sorting order.
         transform.GetComponent<MeshRenderer>().sortingOrder = 499;
 
         // Walks to destination over 2 seconds, then loops the fight animation.
         transform.DOMove(destination, 2.0f).OnComplete(() => {
-            animWarrior.AnimationState.SetAnimation(0, stateFight, true);
+            animBoss.AnimationState.SetAnimation(0, stateFight, true);
         });
 
-        animWarrior.AnimationState.Complete += OnAnimationComplete;
+        animBoss.AnimationState.Complete += OnAnimationComplete;
     }
 
     void OnDisable()
     {
-        animWarrior.AnimationState.Complete -= OnAnimationComplete;
+        animBoss.AnimationState.Complete -= OnAnimationComplete;
     }
 
     public void Die()
@@ -50,23 +50,23 @@ public class BossBehaviour : MonoBehaviour
         // The walk stops where it is, so its end does not bring back the fight clip. The death
         // animation plays at quarter speed, starting 0.75 seconds into the clip.
         transform.DOKill();
-        animWarrior.timeScale = 0.25f;
-        animWarrior.AnimationState.SetAnimation(0, stateDead, false).Time = 0.75f;
+        animBoss.timeScale = 0.25f;
+        animBoss.AnimationState.SetAnimation(0, stateDead, false).Time = 0.75f;
     }
 
     public void Idle()
     {
-        animWarrior.AnimationState.SetAnimation(0, stateIdle, true);
+        animBoss.AnimationState.SetAnimation(0, stateIdle, true);
     }
 
     public void OnAnimationComplete(Spine.AnimationState state, int trackIndex, int loopCount)
     {
         // When the death clip ends, it is frozen on the frame at 1 second and the object is
         // destroyed 1 second later.
-        if (animWarrior.AnimationName == stateDead)
+        if (animBoss.AnimationName == stateDead)
         {
-            animWarrior.AnimationState.SetAnimation(0, stateDead, false).Time = 1;
-            animWarrior.AnimationState.TimeScale = 0.0f;
+            animBoss.AnimationState.SetAnimation(0, stateDead, false).Time = 1;
+            animBoss.AnimationState.TimeScale = 0.0f;
             Destroy(gameObject, 1.0f);
         }
     }

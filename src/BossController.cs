@@ -287,8 +287,8 @@ public class BossController : MonoBehaviour
         // The usual WarriorBehaviour is switched off and BossBehaviour added, which takes over
         // movement toward destination and the Die/Idle animations.
         warriorTemp.GetComponent<WarriorBehaviour>().enabled = false;
-        BossBehaviour bb = warriorTemp.AddComponent<BossBehaviour>();
-        bb.destination = destination;
+        BossBehaviour bossBehaviour = warriorTemp.AddComponent<BossBehaviour>();
+        bossBehaviour.destination = destination;
 
         // side must be exactly "player" or "enemy"; any other string leaves the instance
         // unreferenced.
@@ -379,12 +379,12 @@ public class BossController : MonoBehaviour
         relicTemp.transform.GetChild(0).GetComponent<Text>().text = "+" + mapSpecie.relics;
 
         RectTransformUtility.ScreenPointToLocalPointInRectangle(damageParent, spawnposition, mainCamera, out spawnposition);
-        RectTransform damageTransform = relicTemp.transform as RectTransform;
-        damageTransform.anchoredPosition = Vector2.zero;
+        RectTransform relicTransform = relicTemp.transform as RectTransform;
+        relicTransform.anchoredPosition = Vector2.zero;
         Vector2 movePos = new Vector2(0f, 500f);
 
         relicTemp.GetComponent<Text>().DOColor(Color.clear, 2f);
-        damageTransform.DOAnchorPos(movePos, 1.0f).OnComplete(() => { DestroyDamage(relicTemp); });
+        relicTransform.DOAnchorPos(movePos, 1.0f).OnComplete(() => { DestroyDamage(relicTemp); });
 
         yield return new WaitForEndOfFrame();
 
@@ -406,11 +406,11 @@ public class BossController : MonoBehaviour
         yield return new WaitForSeconds(3.5f);
 
         var character = XmlManager.Instance.GetCharacterByLevelPath(LEVEL_PREFAB, levelPath);
-        GameObject temp = ResourceManager.Instance.GetPrefab(character.prefabUI);
+        GameObject prefabUI = ResourceManager.Instance.GetPrefab(character.prefabUI);
 
         if (AudioService.Instance.GetSoundStatus())
             FMODUnity.RuntimeManager.PlayOneShot("event:/SOUNDS/OTHER/FX VICTORY", Vector3.zero);
 
-        bossView.ShowPanelPreview(temp);
+        bossView.ShowPanelPreview(prefabUI);
     }
 }

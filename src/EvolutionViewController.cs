@@ -352,7 +352,7 @@ public class EvolutionViewController : MonoBehaviour {
         GameRoot.Instance.boostAdLevelingTimeLeft = 0;
         var species = XmlManager.Instance.GetSpecies();
         MapSpecie specie;
-        float temp = 0.0f;
+        float conqueredPps = 0.0f;
         // Each species with a saved map flag adds its pps to the running total, and the flag is
         // then cleared, so a later rebirth does not count it again.
         for (var i = 0; i < species.Count; i++) {
@@ -361,7 +361,7 @@ public class EvolutionViewController : MonoBehaviour {
             if (status == 1) {
                 // The cast to long drops the fractional part of pps before it is added to the
                 // float total.
-                temp += (long)specie.pps;
+                conqueredPps += (long)specie.pps;
                 PlayerPrefs.SetInt("mapSave" + specie.id, 0);
             }
 
@@ -369,7 +369,7 @@ public class EvolutionViewController : MonoBehaviour {
         PlayerPrefs.SetInt("select branch", 0);
         // This adds to populationPerSecond instead of replacing it, so the bonus piles up with
         // each rebirth.
-        GameRoot.Instance.populationPerSecond += temp;
+        GameRoot.Instance.populationPerSecond += conqueredPps;
         // Progress is saved before the reload so the reset values are what the reloaded scene
         // reads.
         GameRoot.Instance.SaveProgress();

@@ -101,7 +101,7 @@ public class GameController : MonoBehaviour
                 // データが読み終わっていたら好きなことを行う。
                 if (x.asset != null) {
                     GameObject sparking = (x.asset as GameObject);
-                    GameObject sparkingTemp = (GameObject)GameObject.Instantiate(sparking);
+                    GameObject sparkingTemp = GameObject.Instantiate(sparking);
                     sparkingTemp.transform.SetParent(this.gameView.sparkingMonkeyParent, false);
                     this.gameView.sparkingMonkeyParent.gameObject.SetActive(false);
                     this.gameView.Transmute();
@@ -728,7 +728,7 @@ public class GameController : MonoBehaviour
     {
         yield return new WaitForEndOfFrame();
 
-        GameObject dnaTemp = (GameObject) GameObject.Instantiate(this.dnaBone);
+        GameObject dnaTemp = GameObject.Instantiate(this.dnaBone);
 		dnaTemp.transform.SetParent(this.dnaParent, false);
 
         RectTransformUtility.ScreenPointToLocalPointInRectangle(this.dnaParent, dnaPos, this.mainCamera, out dnaPos);

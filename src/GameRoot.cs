@@ -348,11 +348,11 @@ public class GameRoot : MonoBehaviour {
       // A notification is only scheduled while a war map is set and enemies remain.
       if (!string.IsNullOrEmpty(currentMapWar) && enemyPopulation > 0) {
          Attribute attributeDamage = XmlManager.Instance.GetAttributeByLevel(DAMAGE, levelDamage);
-         float boostDamageValue = attributeDamage.value;
+         float damageValue = attributeDamage.value;
          // Estimated seconds until the enemy population is worn down at the damage value for the
          // current damage level. For example, 12000 enemies at a damage value of 4 gives 3000
          // seconds. The cast to int drops the fraction.
-         int warDuration = (int)(enemyPopulation / boostDamageValue);
+         int warDuration = (int)(enemyPopulation / damageValue);
          // 64800 seconds is 18 hours. Longer wars get no notification.
          if (warDuration < GameShareData.SECONDS_MAX_PASSIVE) {
             BGPlayServices.Instance.ScheduleLocalNotification("The war is over", warDuration);

@@ -242,10 +242,10 @@ public class GameView : MonoBehaviour
         imgBotBoostRight.DOFillAmount(.4f, .5f);
 		imgBotBoostLeft.DOFillAmount(.4f, .5f);
 		txtBoost.DOText("EVOLUTE IT", .5f, true, ScrambleMode.Uppercase);
-        var t = new Vector2(284, 284);
+        var bounceStartSize = new Vector2(284, 284);
         // Bounces the score box from 284x284 back to its current size for 30 loops; the evolve
         // click kills this tween and restores 344x344, so the end size must match that value.
-        scoreTween = rectScore.DOSizeDelta(rectScore.sizeDelta, .5f).ChangeStartValue(t).SetLoops(30).SetEase(Ease.InBounce);
+        scoreTween = rectScore.DOSizeDelta(rectScore.sizeDelta, .5f).ChangeStartValue(bounceStartSize).SetLoops(30).SetEase(Ease.InBounce);
         ChangeAnimationSpeedDNA(4);
     }
     public void RenderBoost(int boostValue, float boostAmount)

@@ -199,8 +199,8 @@ public class LevelingController : MonoBehaviour
                     for (int i = 0; i < valueActiveHealth; i++)
                     {
                         int foodIndex = UnityEngine.Random.Range(0, foodHealth.Count);
-                        GameObject temp = ResourceManager.Instance.GetPrefab(foodHealth[foodIndex].prefab);
-                        levelingView.SpawnFood(clickPostion, temp);
+                        GameObject foodPrefab = ResourceManager.Instance.GetPrefab(foodHealth[foodIndex].prefab);
+                        levelingView.SpawnFood(clickPostion, foodPrefab);
                     }
                 }
             }
@@ -215,8 +215,8 @@ public class LevelingController : MonoBehaviour
                     for (int i = 0; i < valueActiveDamage; i++)
                     {
                         int foodIndex = UnityEngine.Random.Range(0, foodDamage.Count);
-                        GameObject temp = ResourceManager.Instance.GetPrefab(foodDamage[foodIndex].prefab);
-                        levelingView.SpawnFood(clickPostion, temp);
+                        GameObject foodPrefab = ResourceManager.Instance.GetPrefab(foodDamage[foodIndex].prefab);
+                        levelingView.SpawnFood(clickPostion, foodPrefab);
                     }
                 }
             }
@@ -466,9 +466,9 @@ public class LevelingController : MonoBehaviour
             for (int i= 0; i < valuePassiveHealth; i++)
             {
                 int foodIndex = UnityEngine.Random.Range(0, foodHealth.Count);
-                GameObject temp = ResourceManager.Instance.GetPrefab(foodHealth[foodIndex].prefab);
+                GameObject foodPrefab = ResourceManager.Instance.GetPrefab(foodHealth[foodIndex].prefab);
                 
-                levelingView.SpawnAutoFood(temp);
+                levelingView.SpawnAutoFood(foodPrefab);
             }
         }
 
@@ -485,8 +485,8 @@ public class LevelingController : MonoBehaviour
             for (int i = 0; i < valuePassiveDamage; i++)
             {
                 int foodIndex = UnityEngine.Random.Range(0, foodDamage.Count);
-                GameObject temp = ResourceManager.Instance.GetPrefab(foodDamage[foodIndex].prefab);
-                levelingView.SpawnAutoFood(temp);
+                GameObject foodPrefab = ResourceManager.Instance.GetPrefab(foodDamage[foodIndex].prefab);
+                levelingView.SpawnAutoFood(foodPrefab);
             }
         }
     }
@@ -522,12 +522,12 @@ public class LevelingController : MonoBehaviour
         if (boostAdLevelingTimeLeft > 0)
         {
             int foodDamageIndex = UnityEngine.Random.Range(0, foodDamage.Count);
-            GameObject temp = ResourceManager.Instance.GetPrefab(foodDamage[foodDamageIndex].prefab);
-            levelingView.SpawnFood(new Vector2(1000, 500), temp);
+            GameObject foodDamagePrefab = ResourceManager.Instance.GetPrefab(foodDamage[foodDamageIndex].prefab);
+            levelingView.SpawnFood(new Vector2(1000, 500), foodDamagePrefab);
 
             int foodHealthIndex = UnityEngine.Random.Range(0, foodHealth.Count);
-            GameObject temp1 = ResourceManager.Instance.GetPrefab(foodHealth[foodHealthIndex].prefab);
-            levelingView.SpawnFood(new Vector2(200, 500), temp1);
+            GameObject foodHealthPrefab = ResourceManager.Instance.GetPrefab(foodHealth[foodHealthIndex].prefab);
+            levelingView.SpawnFood(new Vector2(200, 500), foodHealthPrefab);
 
             if (levelDamage < maxLevelDamage)
             {
@@ -796,8 +796,8 @@ public class LevelingController : MonoBehaviour
         for (int i = 0; i < amount; i++)
         {
             int foodIndex = UnityEngine.Random.Range(0, foodHealth.Count);
-            GameObject temp = ResourceManager.Instance.GetPrefab(foodHealth[foodIndex].prefab);
-            levelingView.SpawnFood(position, temp);
+            GameObject foodPrefab = ResourceManager.Instance.GetPrefab(foodHealth[foodIndex].prefab);
+            levelingView.SpawnFood(position, foodPrefab);
             yield return new WaitForEndOfFrame();
         }
     }
@@ -807,8 +807,8 @@ public class LevelingController : MonoBehaviour
         for (int i = 0; i < amount; i++)
         {
             int foodIndex = UnityEngine.Random.Range(0, foodDamage.Count);
-            GameObject temp = ResourceManager.Instance.GetPrefab(foodDamage[foodIndex].prefab);
-            levelingView.SpawnFood(position, temp);
+            GameObject foodPrefab = ResourceManager.Instance.GetPrefab(foodDamage[foodIndex].prefab);
+            levelingView.SpawnFood(position, foodPrefab);
             yield return new WaitForEndOfFrame();
         }
     }

@@ -296,7 +296,7 @@ public class MapView : MonoBehaviour
                             {
                                 Destroy(child.gameObject);
                             }
-                            GameObject character = (GameObject)Instantiate(characterObj);
+                            GameObject character = Instantiate(characterObj);
                             character.transform.SetParent(characterContainerSelf, false);
                         }
                     });
@@ -319,7 +319,7 @@ public class MapView : MonoBehaviour
 
         DestroyObject(character);
 
-        character = (GameObject)Instantiate(characterObj);
+        character = Instantiate(characterObj);
         character.transform.SetParent(characterContainer, false);
     }
 
@@ -338,7 +338,7 @@ public class MapView : MonoBehaviour
 
         Character mapCharacter = XmlManager.Instance.GetCharacterById(mapSpecie.characterId);
 
-        GameObject item = Instantiate(scrollItem, Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject item = Instantiate(scrollItem, Vector3.zero, Quaternion.identity);
         item.transform.SetParent(scrollContent, false);
 
         item.transform.GetChild(0).GetComponent<Image>().color = BGColor.HexToColor(mapCharacter.color);

@@ -176,7 +176,6 @@ public class RagnarokController: MonoBehaviour
 
         // warriors initialization
         Character heroChar              = XmlManager.Instance.GetCharacterByLevelPath(LEVEL_PREFAB, levelPath);
-        Character enemyChar             = XmlManager.Instance.GetCharacterById(mapSpecie.characterId);
 
         // load character UI
         Character characterUI           = XmlManager.Instance.GetCharacterByLevelPath(LEVEL_PREFAB, levelPath);
@@ -224,7 +223,6 @@ public class RagnarokController: MonoBehaviour
         MessageBroker.Default.Publish(MessageBase.Create(this, GameShareData.EVENT_TUTORIAL, "war population"));
 
         // init UI
-        string enemyText                = (int)enemyPopulation + "/" + mapSpecie.population;
         // The boss bar shows remaining enemies over the map's full population. 250 of 1000 gives
         // 0.25.
         float valueBossBar              = (float)enemyPopulation / (float)mapSpecie.population;
@@ -315,7 +313,6 @@ public class RagnarokController: MonoBehaviour
                     StartCoroutine(SpawnDamageCoroutine(stampPos, textColors[UnityEngine.Random.Range(0, textColors.Count)]));
                 }
 
-                string enemyText = (int)enemyPopulation + "/" + mapSpecie.population;
                 float valueBossBar = (float)enemyPopulation / (float)mapSpecie.population;
                 
                 ragnarokView.RenderBarBossHealth(valueBossBar);
@@ -353,7 +350,6 @@ public class RagnarokController: MonoBehaviour
                         Vector2 randomStampPos                      = new Vector2(UnityEngine.Random.Range(100f, 900f), UnityEngine.Random.Range(500f, 1500f));
                         StartCoroutine(SpawnDamageCoroutine(randomStampPos, textColors[UnityEngine.Random.Range(0, textColors.Count)]));
 
-                        string enemyDamage          = (int)enemyPopulation + "/" + mapSpecie.population;
                         float valueBossBar          = (float)enemyPopulation / (float)mapSpecie.population;
                         ragnarokView.RenderBarBossHealth(valueBossBar);
                     }).Subscribe().AddTo(disposables);
@@ -504,7 +500,6 @@ public class RagnarokController: MonoBehaviour
                             enemyPopulation             = 0;
                         }
 
-                        string enemyDamageDrone         = (int)enemyPopulation + "/" + mapSpecie.population;
                         float valueBossBar              = (float)enemyPopulation / (float)mapSpecie.population;
                         // update bossbar
                         ragnarokView.RenderBarBossHealth(valueBossBar);
@@ -603,7 +598,6 @@ public class RagnarokController: MonoBehaviour
                             enemyPopulation       = 0;
                         }
 
-                        string enemyDamageDrone         = (int)enemyPopulation + "/" + mapSpecie.population;
                         float valueBossBar              = (float)enemyPopulation / (float)mapSpecie.population;
                         // update bossbar
                         ragnarokView.RenderBarBossHealth(valueBossBar);
@@ -724,11 +718,7 @@ public class RagnarokController: MonoBehaviour
     }
 
     private long GetLongTime() {
-        DateTime date                           = DateTime.UtcNow;
-        DateTime date2                          = new DateTime(1970, 1, 1);
-        long compareTime                        = (long)((TimeSpan)(date - date2)).TotalMilliseconds;
-
-        return compareTime;
+        return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
     }
 
     /// <summary>
@@ -1057,14 +1047,14 @@ public class RagnarokController: MonoBehaviour
 
         // refresh position
         RectTransformUtility.ScreenPointToLocalPointInRectangle(damageParent, spawnposition, mainCamera, out spawnposition);
-        RectTransform damageTransform   = relicTemp.transform as RectTransform;
-        damageTransform.anchoredPosition = Vector2.zero;
+        RectTransform relicTransform    = relicTemp.transform as RectTransform;
+        relicTransform.anchoredPosition = Vector2.zero;
 
         Vector2 movePos                 = new Vector2(0f, 500f);
         // insert fade
         relicTemp.GetComponent<Text>().DOColor(Color.clear, 2f);
         
-        damageTransform.DOAnchorPos(movePos, 1f).OnComplete(() => {
+        relicTransform.DOAnchorPos(movePos, 1f).OnComplete(() => {
             DestroyDamage(relicTemp);
         });
 
@@ -1099,14 +1089,14 @@ public class RagnarokController: MonoBehaviour
 
         // show panel window
         Character character             = XmlManager.Instance.GetCharacterByLevelPath(LEVEL_PREFAB, levelPath);
-        GameObject temp                 = ResourceManager.Instance.GetPrefab(character.prefabUI);
+        GameObject prefabUI             = ResourceManager.Instance.GetPrefab(character.prefabUI);
 
         // play victory audio
         if (AudioService.Instance.GetSoundStatus()) {
             FMODUnity.RuntimeManager.PlayOneShot("event:/SOUNDS/OTHER/FX VICTORY", new Vector3(0, 0, 0));
         }
 
-        ragnarokView.ShowPanelPreview(temp);
+        ragnarokView.ShowPanelPreview(prefabUI);
 
         // game-analytics
         BGGameAnalytics.Instance.LogWarEnd(mapSpecie.characterId);

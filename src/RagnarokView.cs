@@ -165,7 +165,7 @@ public class RagnarokView : MonoBehaviour
         // Instantiation is deferred to the end of the frame, so the character appears one frame
         // after the panel and animations are started.
         yield return new WaitForEndOfFrame();
-        var character = Instantiate(characterObj) as GameObject;
+        var character = Instantiate(characterObj);
         character.transform.SetParent(this.characterContainer, false);
     }
 
@@ -225,7 +225,7 @@ public class RagnarokView : MonoBehaviour
         yield return new WaitForEndOfFrame();
 
         Destroy(this.scene);
-        this.scene = Instantiate(sceneObj) as GameObject;
+        this.scene = Instantiate(sceneObj);
         this.scene.transform.SetParent(this.sceneContainer, false);
     }
 }

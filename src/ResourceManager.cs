@@ -96,12 +96,12 @@ public class ResourceManager : MonoBehaviour {
     }
 
     IEnumerator InstantiateAsyncCoroutine(GameObject prefab, IObserver<GameObject> observer, CancellationToken cancellationToken) {
-        GameObject temp = GameObject.Instantiate<GameObject>(prefab);
+        GameObject clone = GameObject.Instantiate<GameObject>(prefab);
 
-        while(temp == null) {
+        while(clone == null) {
             yield return new WaitForEndOfFrame();
         }
-        observer.OnNext(temp);
+        observer.OnNext(clone);
         observer.OnCompleted();
     }
 }
