@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 2, 3, 4, 21 and 22: the Creature scene (taps, combo, evolve, drone, share, achievements).</summary>
+/// <summary>The Creature scene: taps, combo, evolve, drone, share, achievements.</summary>
 public class CreatureTests
 {
     const string Tap = "tap btnClickArea 100 100";

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs 5, 6 and 7: the evolution tree, reborn, the boost shop and friend invites.</summary>
+/// <summary>The evolution tree, reborn, the boost shop and friend invites.</summary>
 public class EvolutionTests
 {
     const string Tree = "EvolutionViewController/scrollViewContent/";

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs 17-20 (pie menu, settings, back key, notices), through the host.</summary>
+/// <summary>The pie menu, settings, back key and notices, through the host.</summary>
 public class InterfaceTests
 {
     const string PastEvolution = "{\"ints\":{\"PLAYER_PREFS_LEVEL:0\":8},\"floats\":{},\"strings\":{\"PLAYER_PREFS_POPULATION_COUNT\":\"1000\"}}";

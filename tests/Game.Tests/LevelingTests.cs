@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs 14-16 (Leveling, its boosts, rate us) and the drone, through the host.</summary>
+/// <summary>Leveling, its boosts, rate us and the drone, through the host.</summary>
 public class LevelingTests
 {
     /// <summary>A save past the last creature level with two territories conquered: the start opens Leveling.</summary>

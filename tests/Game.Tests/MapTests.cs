@@ -2,7 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 8 (map population), 9 (territories) and 24 (region mask), from a save past the last creature level.</summary>
+/// <summary>Map population, territories and the region mask, from a save past the last creature level.</summary>
 public class MapTests
 {
     /// <summary>A save as a former run leaves it: {"ints":{..},"floats":{..},"strings":{..}}.</summary>

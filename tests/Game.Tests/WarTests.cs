@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 10 (war), 11 (war drone), 12 (boss fight) and 13 (ragnarok), entered from the map.</summary>
+/// <summary>The war, its drone, the boss fight and ragnarok, entered from the map.</summary>
 public class WarTests
 {
     static string Prefs(string ints, string floats = "", string strings = "")
