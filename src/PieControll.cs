@@ -84,8 +84,8 @@ public class PieControll : MonoBehaviour {
     }
 
     void OnEnable () {
-        // An EVENT_PIE_CONTROLL_HIDE message force-closes the ring; the subscription ends when this component is
-        // disabled, and each enable makes it again.
+        // An EVENT_PIE_CONTROLL_HIDE message force-closes the ring; the subscription ends when this
+        // component is disabled, and each enable makes it again.
         disposable = new CompositeDisposable();
         MessageBroker.Default.Receive<MessageBase> ().Where (msg => msg.id == GameShareData.EVENT_PIE_CONTROLL_HIDE).Subscribe (msg => {
             isActive = false;
